@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+using JalsaVel.UtilityScripts;
+
+namespace JalsaVel.Models.ViewModels
+{
+    /// <summary>
+    /// Both members are private, so model binding and views cannot reach them.
+    /// </summary>
+    public class AdminAddListItem
+    {
+        private int id  { get; set; }
+        private int itemiId { get; set; }
+    }
+}
