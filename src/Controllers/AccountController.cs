@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using JalsaVel.Models;
-using JalsaVel.Models.AccountViewModels;
 using Microsoft.Extensions.Logging;
 using JalsaVel.Services;
 using JalsaVel.Data.Context;
@@ -15,7 +14,6 @@ using JalsaVel.ExtensionMethods;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
 using JalsaVel.UtilityScripts;
-using JalsaVel.Views.ViewComponents;
 
 namespace JalsaVel.Controllers
 {

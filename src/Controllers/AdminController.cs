@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Http.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
@@ -57,7 +56,7 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> ListUsers(int page = 1)
         {
             var list = _userManager.Users;
-            var userModels = list.AsNoTracking<AppUser>().Select(u => new AdminListUser(u));
+            var userModels = list.AsNoTracking<AppUser>().Select(u => new AdminListUser(u, u.venture.Any()));
             var paginatedList = await PaginatedList<AdminListUser>.CreateAsync(userModels, page, 10);
             return View(paginatedList);
         }
@@ -77,7 +76,7 @@ namespace JalsaVel.Controllers
         {
             var list = from b in db.booking select b;
 
-            var adminList = list.AsNoTracking<Booking>().Select(b => new AdminListBooking(b));
+            var adminList = list.AsNoTracking<Booking>().Select(b => new AdminListBooking(b, b.business));
             var paginatedList = await PaginatedList<AdminListBooking>.CreateAsync(adminList, page, 10);
             return View(paginatedList);
         }
@@ -603,7 +602,7 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> FilterUsers(UserFilter filter)
         {
             var list = _userManager.Users;
-            var userModels = list.Where(u => u.UserName.Contains(filter.term)).Take(10).AsNoTracking<AppUser>().Select(u => new AdminListUser(u));
+            var userModels = list.Where(u => u.UserName.Contains(filter.keyword)).Take(10).AsNoTracking<AppUser>().Select(u => new AdminListUser(u, u.venture.Any()));
             var page = filter.page == 0 ? 1 : filter.page;
             var paginatedList = await PaginatedList<AdminListUser>.CreateAsync(userModels, page, 10);
             return PartialView("_ListUsers", paginatedList);
@@ -625,7 +624,7 @@ namespace JalsaVel.Controllers
             {
                 list = list.Where(u => u.reqType == filter.reqType);
             }
-            var bookingList = list.Where(u => u.name.Contains(filter.term)).AsNoTracking<Booking>().Select(b => new AdminListBooking(b));
+            var bookingList = list.Where(u => u.name.Contains(filter.keyword)).AsNoTracking<Booking>().Select(b => new AdminListBooking(b, b.business));
             var page = filter.page == 0 ? 1 : filter.page;
             var paginatedList = await PaginatedList<AdminListBooking>.CreateAsync(bookingList, page, 10);
             return PartialView("_ListBooking", paginatedList);

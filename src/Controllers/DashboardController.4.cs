@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using JalsaVel.Models;
-using JalsaVel.Models.EventVM;
 using JalsaVel.Models.ViewModels;
 using JalsaVel.UtilityScripts;
 

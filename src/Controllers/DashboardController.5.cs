@@ -59,9 +59,9 @@ namespace JalsaVel.Controllers
             // Matching ignores case, and names where the term appears earlier rank first. For
             // "ba", "Bakery" (index 0) comes before "Cabana" (index 2). At most ten suggestions
             // are returned.
-            result = result.Where(s => s.orgName.ToLower().Contains(term.ToLower())).OrderBy(s => s.orgName.ToLower().IndexOf(term.ToLower())).Take(10);
+            result = result.Where(s => s.name.ToLower().Contains(term.ToLower())).OrderBy(s => s.name.ToLower().IndexOf(term.ToLower())).Take(10);
             // Each suggestion carries only the business ID and name.
-            Expression<Func<Business, f<string>>> selectExp = s => new f<string>(s.ID, s.orgName);
+            Expression<Func<Business, f<string>>> selectExp = s => new f<string>(s.ID, s.name);
             var process = result.AsNoTracking().Select(selectExp);
             return Json(process);
         }

@@ -57,20 +57,18 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> AddServiceAdmin(AddServiceAdminForm form)
         {
             var curUser = await _userManager.GetUserAsync(User);
-            var user = _context.Users.Where((c) => c.Email == form.Mail).FirstOrDefault();
-            var business = _context.business.Where((b) => b.ID == form.BusinessId).FirstOrDefault();
+            var user = db.Users.Where((c) => c.Id == form.adminId).FirstOrDefault();
+            var business = db.business.Where((b) => b.ID == form.serviceId).FirstOrDefault();
 
-            if (user != null && business != null && curUser.CompanyId == business.companyId)
+            if (user != null && business != null && UtilityScripts.ControllerUtility.IsOwner(business.venture, curUser.Id))
             {
                 Venture newVenture = new Venture();
                 newVenture.business = business;
                 newVenture.userId = await _userManager.GetUserIdAsync(user);
-                newVenture.role = form.Role.ToString();
-                newVenture.name = user.UserName;
 
-                _context.ventures.Add(newVenture);
+                db.ventures.Add(newVenture);
 
-                int result = await _context.SaveChangesAsync();
+                int result = await db.SaveChangesAsync();
                 if (result > 0)
                     Response.StatusCode = 200;
             }

@@ -14,7 +14,7 @@ using JalsaVel.Models.ViewModels;
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http.Internal;
+using JalsaVel.ExtensionMethods;
 using Microsoft.AspNetCore.Http.Features;
 
 namespace JalsaVel.Controllers
@@ -77,9 +77,8 @@ namespace JalsaVel.Controllers
             //get all businesses the user is an owner of
             if (User.IsInRole("owner"))
             {
-                var businessVentures = db.businessOwners
-                .Include(b => b.owner)
-                .Where(b => b.owner.userId == userId)
+                var businessVentures = db.ventures
+                .Where(b => b.userId == userId)
                 .Skip(amountToSkip)
                 .Take(subscribedBus)
                 .Select(b => b.business)
@@ -124,9 +123,6 @@ namespace JalsaVel.Controllers
                     policies = db.policy
                         .Where(p => p.business.ID == id)
                         .ToList(),
-                    amenities = db.amenities
-                        .Where(p => p.business.ID == id)
-                        .ToList()
                 };
                 return View(viewModel);
             }
@@ -210,80 +206,6 @@ namespace JalsaVel.Controllers
             }
 
             return Json(err_msg);
-        }
-        #endregion
-
-        #region Edit Business
-
-        [Authorize(Roles = "serviceadmin")]
-        public async Task<IActionResult> Edit(int? id)
-        {
-            if (id == null)
-            {
-                return new StatusCodeResult(StatusCodes.Status400BadRequest);
-            }
-
-            Business business = await db.business.FindAsync(id);
-            if (business == null)
-            {
-                return new StatusCodeResult(StatusCodes.Status404NotFound);
-            }
-
-            AppUser user = await _userManager.GetUserAsync(User);
-            string userId = await _userManager.GetUserIdAsync(user);
-            if (!ControllerUtility.IsOwner(business.venture, userId))
-            {
-                return new StatusCodeResult(StatusCodes.Status400BadRequest);
-            }
-
-            EditBusiness edit = utility.BindEditBusinessModel(business);
-
-            return View(edit);
-        }
-
-        [Authorize(Roles = "serviceadmin")]
-        [HttpPost, ActionName("Edit")]
-        [ValidateAntiForgeryToken]
-        public async Task<JsonResult> Edit(EditBusiness busModel)
-        {
-            if (ModelState.IsValid)
-            {
-                try
-                {
-                    Business business = await db.business.FindAsync(busModel.id);
-
-                    AppUser user = await _userManager.GetUserAsync(User);
-                    string userId = await _userManager.GetUserIdAsync(user);
-                    if (business == null || !ControllerUtility.IsOwner(business.venture, userId))
-                    {
-                        return Json("error");
-                    }
-
-                    business = utility.BindEditModelToBusiness(busModel, business);
-                    db.Entry(business).State = EntityState.Modified;
-
-                    string logo = await utility.SaveImageAsync(Request.Form.Files["logo"]);
-                    if (!string.IsNullOrEmpty(logo))
-                    {
-                        utility.DeleteImage(business.logo);
-                        business.logo = logo;
-                    }
-
-                    business.images += await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
-
-                    await db.SaveChangesAsync();
-
-                    return Json("success");
-                }
-                catch (Exception ex)
-                {
-                    return Json("error");
-                }
-            }
-            else
-            {
-                return Json("new model");
-            }
         }
         #endregion
 
@@ -637,15 +559,15 @@ namespace JalsaVel.Controllers
             int businessType = 0;
             if (filter.category == "0")
             {
-                expr = b => b.name.Contains(filter.searchString) ||
-                            b.address.Contains(filter.searchString);
+                expr = b => b.name.Contains(filter.keyword) ||
+                            b.address.Contains(filter.keyword);
 
             }
             else
             {
-                expr = b => (b.name.Contains(filter.searchString) ||
-                            b.address.Contains(filter.searchString)) &&
-                            b.businessTypeId == businessType;
+                expr = b => (b.name.Contains(filter.keyword) ||
+                            b.address.Contains(filter.keyword)) &&
+                            (int)b.category == businessType;
             }
 
             var user = await _userManager.GetUserAsync(User);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
+using Microsoft.AspNetCore.Identity;
 
 namespace JalsaVel.Models
 {
@@ -17,5 +18,6 @@ namespace JalsaVel.Models
         }
         public DateTime created { get; set; }
         public virtual ICollection<Venture> venture { get; set; }
+        public virtual ICollection<IdentityUserRole<string>> Roles { get; set; }
     }
 }

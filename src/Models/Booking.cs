@@ -26,6 +26,7 @@ namespace JalsaVel.Models
         public int phone { get; set; }
         public string email { get; set; }
         public ReservationStatus status { get; set; }
+        public RequestType reqType { get; set; }
 
         public Business business { get; set; }
 

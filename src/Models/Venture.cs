@@ -10,6 +10,7 @@ namespace JalsaVel.Models
         public int ID { get; set; }
         public string userId { get; set; }
         public int businessId { get; set; }
+        public bool approvedByAdmin { get; set; }
         /// <summary>
         /// Public fields, not properties, so EF Core does not map them as navigations.
         /// </summary>

@@ -665,7 +665,7 @@ namespace JalsaVel.UtilityScripts
         public static async Task SendEmailAsync(string fromEmail, string fromName, string toEmail, string toName, string subject, string textContent, string htmlContent, int? id= null)
         {
             var apiKey = System.Environment.GetEnvironmentVariable("TestKey");
-            var client = new SendGridClient(apiKey);
+            var client = new SendGridClient(apiKey, System.Environment.GetEnvironmentVariable("SendGridHost"));
             var from = new EmailAddress(fromEmail, fromName);
             var to = new EmailAddress(toEmail, toName);
             var msg = MailHelper.CreateSingleEmail(from, to, subject, textContent, htmlContent);
@@ -679,7 +679,7 @@ namespace JalsaVel.UtilityScripts
         public static async Task SendEmailAsync(Message message)
         {
             var apiKey = System.Environment.GetEnvironmentVariable("TestKey");
-            var client = new SendGridClient(apiKey);
+            var client = new SendGridClient(apiKey, System.Environment.GetEnvironmentVariable("SendGridHost"));
             var from = new EmailAddress("noreply@mailer.example");
             var to = new EmailAddress(message.Destination);
             var msg = MailHelper.CreateSingleEmail(from, to, message.Subject, "", message.Body);

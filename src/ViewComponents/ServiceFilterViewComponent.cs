@@ -24,13 +24,13 @@ namespace JalsaVel.ViewComponents
                     cat = (int)Category.EventCenter;
                     break;
                 case "entertainment":
-                    cat = (int)Category.EntertainmentVenue;
+                    cat = (int)Category.Entertainment;
                     break;
                 case "catering":
-                    cat = (int)Category.FoodandDrink;
+                    cat = (int)Category.Catering;
                     break;
                 case "decoration":
-                    cat = (int)Category.DecorPictures;
+                    cat = (int)Category.Decoration;
                     break;
                 default:
                     break;

@@ -44,6 +44,8 @@ namespace JalsaVel.Data.Context
             // The base call builds the Identity schema for AppUser, roles, claims, logins and
             // tokens; custom mappings belong after it so they are not overwritten.
             base.OnModelCreating(builder);
+            builder.Entity<AppUser>().HasMany(u => u.Roles).WithOne().HasForeignKey(r => r.UserId);
+            builder.Entity<AppUser>().HasMany(u => u.venture).WithOne().HasForeignKey(v => v.userId);
         }
     }
 }

@@ -12,12 +12,4 @@ namespace JalsaVel.Models.ViewModels
         Owner,
         Regular
     }
-    /// <summary>
-    /// This form is used both to add and to remove a service admin.
-    /// </summary>
-    public class AddServiceAdminForm
-    {
-        public int serviceId { get; set; }
-        public string adminId { get; set; }
-    }
 }

@@ -20,6 +20,8 @@ namespace JalsaVel.Models.ViewModels
         public bool travel { get; set; }
         public int maxPrice { get; set; }
         public int minPrice { get; set; }
+        public System.Collections.Generic.List<Business> businesses { get; set; }
+        public System.Collections.Generic.List<Policy> policies { get; set; }
     }
 
     /// <summary>
@@ -38,6 +40,7 @@ namespace JalsaVel.Models.ViewModels
         public DateTime endDate { get; set; }
         public int maxPrice { get; set; }
         public int minPrice { get; set; }
+        public Models.RequestType reqType { get; set; }
     }
 
     /// <summary>

@@ -1,0 +1,17 @@
+namespace JalsaVel.Models.ViewModels
+{
+    /// <summary>
+    /// An autocomplete suggestion: the item's id and its label.
+    /// </summary>
+    public class f<T>
+    {
+        public int id { get; set; }
+        public T label { get; set; }
+
+        public f(int id, T label)
+        {
+            this.id = id;
+            this.label = label;
+        }
+    }
+}
