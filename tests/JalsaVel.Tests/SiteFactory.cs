@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using JalsaVel.Data.Context;
+using JalsaVel.Models;
 
 namespace JalsaVel.Tests
 {
@@ -63,6 +64,50 @@ namespace JalsaVel.Tests
         {
             using var scope = Services.CreateScope();
             return work(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+        }
+
+        /// <summary>
+        /// Stores a business with its policy and amenities straight in the database, tied to the
+        /// owner's user id when one is given, with the named image files written to the web root.
+        /// </summary>
+        public int AddBusiness(string name, Category category = Category.EventCenter, int price = 100, bool approved = true,
+            string ownerId = null, string amenities = "", params string[] images)
+        {
+            Directory.CreateDirectory(Images);
+            foreach (var image in images) File.WriteAllBytes(Path.Combine(Images, image), new byte[] { 1 });
+            return Db(db =>
+            {
+                var business = new Business
+                {
+                    name = name, category = category, price = price, approved = approved, capacity = 50,
+                    email = name.Replace(" ", "").ToLower() + "@example.com", address = "1 Main Road",
+                    images = string.Concat(images.Select(i => i + "|"))
+                };
+                db.business.Add(business);
+                db.SaveChanges();
+                db.policy.Add(new Policy { businessId = business.ID, cancel = true, daysToCancel = 7 });
+                var amenity = new Amenities { businessId = business.ID };
+                amenity.SetAmenities(amenities.Split('|'));
+                db.amenities.Add(amenity);
+                if (ownerId != null) db.ventures.Add(new Venture { businessId = business.ID, userId = ownerId, approvedByAdmin = approved });
+                db.SaveChanges();
+                return business.ID;
+            });
+        }
+
+        public string UserId(string email)
+        {
+            return Db(db => db.Users.Single(u => u.Email == email).Id);
+        }
+
+        /// <summary>
+        /// A client signed in as a newly registered user.
+        /// </summary>
+        public async Task<HttpClient> RegisteredClientAsync(string email)
+        {
+            var client = Client();
+            await client.RegisterAsync(email);
+            return client;
         }
 
         public HttpClient Client()
