@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using JalsaVel.Data.Context;
 using JalsaVel.Models;
@@ -56,7 +57,10 @@ namespace JalsaVel.Tests
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             Directory.CreateDirectory(Path.Combine(Root, "wwwroot"));
-            builder.UseSetting("ConnectionStrings:DefaultConnection", "Data Source=" + Path.Combine(Root, "site.db"));
+            builder.ConfigureAppConfiguration(config => config.AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["ConnectionStrings:DefaultConnection"] = "Data Source=" + Path.Combine(Root, "site.db")
+            }));
             builder.UseWebRoot(Path.Combine(Root, "wwwroot"));
         }
 
