@@ -343,7 +343,7 @@ namespace JalsaVel.Controllers
 
         public async Task<IActionResult> ReloadFeaturedBusiness(string category)
         {
-            return await Task.Run(() => ViewComponent("FeaturedBusiness", new { category = category, count = 5 }));
+            return await Task.Run(() => ViewComponent("FeaturedBusiness", new { category = category, maxItems = 5 }));
         }
 
         public async Task<IActionResult> ReloadServiceFilter(string category)

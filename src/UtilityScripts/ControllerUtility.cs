@@ -47,8 +47,8 @@ namespace JalsaVel.UtilityScripts
         /// <returns>A list of all available amenities.</returns>
         public string GetAmenityNames(int cat)
         {
-            string events = "Air Condition-aircon|Fan-fan|Tables and Chairs-tablechair|Projector-projector|Restroom-restroom|Writing Board-board|Stage/Theater-stage|Parking Space-parking|Security-security|Outdoor-outdoor|Indoor-indoor|Sound System/Speakers-sound|Power Supply-powersupply|Tent/Marquee-tent|Banquet Hall-hall|Restaurant/Bar-bar";
-            string entertain = "Live Band-liveband|Disk Jockey (DJ)-dj|Sound System-sound|Power Supply-powersupply|MC-mc|Comedian-comedy|Dance Group-dance|Kids Entertainment-kids|Drama Group-drama|Traditional-traditional";
+            string events = "Air Condition-aircon|Fan-fan|Tables and Chairs-tablechair|Projector-projector|Restroom-restroom|Writing Board-board|Stage/Theater-stage|Parking Space-parking|Security-security|Outdoor-outdoor|Indoor-indoor|Sound System/Speakers-sound|Power Supply-power|Tent/Marquee-tent|Banquet Hall-hall|Restaurant/Bar-bar";
+            string entertain = "Live Band-liveband|Disk Jockey (DJ)-dj|Sound System-sound|Power Supply-power|MC-mc|Comedian-comedy|Dance Group-dance|Kids Entertainment-kids|Drama Group-drama|Traditional-traditional";
             string catering = "Pastries-pastries|Buffet-buffet|Native Cuisine-native|African Cuisine-african|Italian Cuisine-italian|French Cuisine-french|Chinese Cuisine-chinese|Foreign Cuisine-foreign|Coldroom-coldroom|Servers/Waiters-server|Delivery-delivery|Vegetarian Dish-vegetarian|Drinks/Beverages-drinks|Alcohol-alcohol";
             string res = "";
             switch (cat)
@@ -446,7 +446,7 @@ namespace JalsaVel.UtilityScripts
         public IQueryable<Amenities> FilterAmenities(IQueryable<Amenities> list, string[] clause)
         {
             List<Amenities> tempList = new List<Amenities>();
-            PropertyInfo[] property = list.First().GetType().GetProperties();
+            PropertyInfo[] property = typeof(Amenities).GetProperties();
             foreach (Amenities am in list)
             {
                 bool found = true;
@@ -459,7 +459,7 @@ namespace JalsaVel.UtilityScripts
                 }
                 if (found) tempList.Add(am);
             }
-            return tempList.AsQueryable();
+            return list.Where(a => tempList.Select(t => t.ID).Contains(a.ID));
         }
         /// <summary>
         /// An IQueryable union of multiple Amenity IQueryables.
