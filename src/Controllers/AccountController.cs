@@ -286,12 +286,12 @@ namespace JalsaVel.Controllers
             );
 
             //Get last reservation responder
-            list = list.Select(
+            list = list.ToList().AsQueryable().Select(
                 bk => ControllerUtility.GetLastResponder(bk, db.bookingResponse.Select(r => r))
             );
 
             //Returne partial view with paginated list data. 
-            var paginated = await PaginatedList<ListBooking>.CreateAsync(list, page, 10);
+            var paginated = await PaginatedList<ListBooking>.CreateListAsync(list, page, 10);
             return View(paginated);
         }
 
@@ -303,7 +303,7 @@ namespace JalsaVel.Controllers
             //IQueryable object of the bookings for the user.
             var booking = db.booking.Where(bk => bk.customerId == id);
             //Businesses that have at least one of the bookings
-            var business = db.business.Where(b => booking.Where(bk => bk.businessId == b.ID).Any());
+            var business = db.business.Where(b => db.booking.Where(bk => bk.customerId == id && bk.businessId == b.ID).Any());
             //Filter the mains query using the extention method
             booking = ControllerUtility.FilterBooking(filter, business, booking).OrderByDescending(bk => bk.bookingDate);
 
@@ -358,7 +358,7 @@ namespace JalsaVel.Controllers
             if(!id.HasValue || !type.HasValue){
                 return new StatusCodeResult(404);
             }
-            return await Task.Run(() => ViewComponent("CustomerReservationResponse", new {id, type}));
+            return await Task.Run(() => ViewComponent("CustomerReservationResponse", new {id, responseType = type}));
         }
 
 

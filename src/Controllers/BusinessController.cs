@@ -115,7 +115,7 @@ namespace JalsaVel.Controllers
                 db.token.Add(token);
                 await db.SaveChangesAsync(); //Save changes to db
 
-                string url = Url.Action("reservationportal", "account", new { userId = token.id, token = token.value, bookingId = bk.ID }); //create the url string
+                string url = Url.Action("reservationportal", "account", new { id = token.id, value = token.value, reservation = bk.ID }); //create the url string
                 //create a redirect url that leads to the reservation portal
                 string newUrl = Url.Action("redirecttobooking", "auth", new { returnUrl = url });
 
@@ -338,7 +338,7 @@ namespace JalsaVel.Controllers
             {
                 return StatusCode(400);
             }
-            return ViewComponent("BookingFormSection", new { bookingid = id });
+            return ViewComponent("BookingForm", new { serviceId = id });
         }
 
         public async Task<IActionResult> ReloadFeaturedBusiness(string category)

@@ -37,7 +37,7 @@ namespace JalsaVel.ViewComponents
             var resp = await db.bookingResponse
                 .Where(r=>r.bookingId == booking.ID).OrderByDescending(r=>r.created)
                 .FirstOrDefaultAsync();
-            detailsModel.response = new ManageReservationResponse(resp);
+            if (resp != null) detailsModel.response = new ManageReservationResponse(resp);
             if(detailsModel == null){
                 return View(new NotFoundResult());
             }
