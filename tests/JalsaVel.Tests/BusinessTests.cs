@@ -98,7 +98,7 @@ namespace JalsaVel.Tests
             Assert.Contains("/uploads/images/detail1.png", page);
             Assert.Contains("Shown review", page);
             Assert.DoesNotContain("Waiting review", page);
-            Assert.Contains("/Business/ReloadBookingForm/" + id, page);
+            Assert.Contains("name=\"businessid\" value=\"" + id + "\"", page);
 
             var unknown = await client.GetAsync("/Business/Detail/99999");
             Assert.Equal(HttpStatusCode.Redirect, unknown.StatusCode);
