@@ -68,7 +68,7 @@ namespace JalsaVel.Controllers
                 .Where(v => v.userId == userId)
                 .Skip(amountToSkip)
                 .Take(subscribedBus)
-                .Select(b => b.business)
+                .Select(b => db.business.FirstOrDefault(x => x.ID == b.businessId))
                 .ToList();
 
                 viewModel.businesses = list;
@@ -81,12 +81,14 @@ namespace JalsaVel.Controllers
                 .Where(b => b.userId == userId)
                 .Skip(amountToSkip)
                 .Take(subscribedBus)
-                .Select(b => b.business)
+                .Select(b => db.business.FirstOrDefault(x => x.ID == b.businessId))
                 .ToList();
 
                 viewModel.businesses = businessVentures;
             }
 
+            //drafts of the user, with links to edit, publish or discard them
+            ViewBag.drafts = db.businessDraft.Where(d => d.userId == userId).ToList();
             return View("Index", viewModel);
         }
 
@@ -165,6 +167,7 @@ namespace JalsaVel.Controllers
                 db.policy.Add(policy);
                 db.amenities.Add(amenity);
                 db.business.Add(business);
+                await db.SaveChangesAsync();
 
                 Venture venture = new Venture();
                 venture.business = await db.business.FindAsync(business.ID);
@@ -217,6 +220,7 @@ namespace JalsaVel.Controllers
             try
             {
                 BusinessDraft draft = utility.BindBusinessDraftModel(busModel);
+                draft.userId = _userManager.GetUserId(User);
 
                 draft.logo = await utility.SaveImageAsync(Request.Form.Files["logo"]);
                 draft.images = await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
@@ -292,6 +296,10 @@ namespace JalsaVel.Controllers
         public async Task<JsonResult> DraftToProduct(EditBusiness draft)
         {
             Business business = utility.BindBusinessModel(draft);
+            //the listing keeps the draft's logo and images
+            BusinessDraft saved = await db.businessDraft.FindAsync(draft.id);
+            if (saved == null) return Json("error");
+            business.logo = saved.logo;
 
             string logo = await utility.SaveImageAsync(Request.Form.Files["logo"]);
             if (!string.IsNullOrEmpty(logo))
@@ -300,7 +308,7 @@ namespace JalsaVel.Controllers
                 business.logo = logo;
             }
 
-            business.images = draft.images + await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
+            business.images = saved.images + await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
 
             Policy policy = utility.BindPolicy<EditBusiness>(draft);
             policy.business = business;
@@ -312,6 +320,7 @@ namespace JalsaVel.Controllers
             db.policy.Add(policy);
             db.amenities.Add(amenity);
             db.business.Add(business);
+            await db.SaveChangesAsync();
 
             Venture venture = new Venture();
             venture.business = await db.business.FindAsync(business.ID);
@@ -556,7 +565,8 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> FilterUserService(BusinessFilter filter)
         {
             Expression<Func<Business, bool>> expr;
-            int businessType = 0;
+            //filter.category follows GetDisplayCategory: "0" all, "1" EventCenter and so on
+            int businessType = Convert.ToInt32(filter.category) - 1;
             if (filter.category == "0")
             {
                 expr = b => b.name.Contains(filter.keyword) ||
@@ -579,7 +589,7 @@ namespace JalsaVel.Controllers
             {
                 var list = db.ventures
                 .Where(v => v.userId == userId)
-                .Select(v => v.business)
+                .Select(v => db.business.FirstOrDefault(b => b.ID == v.businessId))
                 .Where(expr)
                 .ToList();
 
