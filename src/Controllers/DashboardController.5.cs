@@ -15,7 +15,7 @@ namespace JalsaVel.Controllers
 {
     public partial class DashboardController : Controller
     {
-        private async Task<IActionResult> CreateBookingOverview(BookingFilter filter)
+        public async Task<IActionResult> CreateBookingOverview(BookingFilter filter)
         {
             var user = await _userManager.GetUserAsync(User);
             var id = await _userManager.GetUserIdAsync(user);

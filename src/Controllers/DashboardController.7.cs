@@ -64,6 +64,7 @@ namespace JalsaVel.Controllers
             {
                 Venture newVenture = new Venture();
                 newVenture.business = business;
+                newVenture.businessId = business.ID;
                 newVenture.userId = await _userManager.GetUserIdAsync(user);
 
                 db.ventures.Add(newVenture);
@@ -76,7 +77,7 @@ namespace JalsaVel.Controllers
                 Response.StatusCode = 201;
 
 
-            return null;
+            return new StatusCodeResult(Response.StatusCode);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace JalsaVel.ViewComponents{
             var user = await _userManager.GetUserAsync(HttpContext.User);
             var roles = await _userManager.GetRolesAsync(user);
             var venture = await Task.Run(()=>db.ventures.Where(v=>v.businessId==action.serviceId));
-            if(roles.Contains("serviceadmin") && Utility.IsOwner(venture,user.Id)){
+            if(roles.Contains("serviceAdmin") && Utility.IsOwner(venture,user.Id)){
                 user = await _userManager.FindByEmailAsync(action.email);
                 var temp = user;
                 if(temp == null){

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -240,6 +241,167 @@ namespace JalsaVel.Tests
             var delete = await intruder.PostFormAsync("/Dashboard/Create", "/Dashboard/Delete", new Dictionary<string, string> { ["id"] = id.ToString() });
             Assert.Equal(HttpStatusCode.BadRequest, delete.StatusCode);
             Assert.Equal("Victim Hall", site.Db(db => db.business.Find(id).name));
+        }
+        private int AddBooking(int businessId, string customerEmail, string name, int price, string start)
+        {
+            var customerId = site.UserId(customerEmail);
+            return site.Db(db =>
+            {
+                var booking = new Booking
+                {
+                    businessId = businessId, customerId = customerId, name = name, price = price, email = customerEmail,
+                    eventStart = DateTime.Parse(start), eventEnd = DateTime.Parse(start).AddDays(1), bookingDate = DateTime.Now
+                };
+                db.booking.Add(booking);
+                db.SaveChanges();
+                return booking.ID;
+            });
+        }
+
+        [Fact]
+        public async Task BookingsOfMyServicesListDetailSearchAndNotify()
+        {
+            var (client, id) = await OwnerAsync("books@example.com", "Books Hall", "bk");
+            await site.RegisteredClientAsync("bookscustomer@example.com");
+            var first = AddBooking(id, "bookscustomer@example.com", "Ada Wedding", 450, "2027-03-01");
+            AddBooking(id, "bookscustomer@example.com", "Bola Party", 900, "2027-05-10");
+            var elsewhere = AddBooking(site.AddBusiness("Other Hall"), "bookscustomer@example.com", "Cara Party", 100, "2027-01-01");
+
+            var all = await client.GetStringAsync("/Dashboard/ViewBookings?page=1&serviceId=-1");
+            Assert.Contains("Ada Wedding", all);
+            Assert.Contains("Bola Party", all);
+            Assert.DoesNotContain("Cara Party", all);
+            Assert.Contains("No bookings found", await client.GetStringAsync("/Dashboard/ViewBookings?page=1&serviceId=" + (id + 1)));
+
+            var detail = await client.GetStringAsync("/Dashboard/Booking/" + first);
+            Assert.Contains("Booking of Ada Wedding for Books Hall", detail);
+            Assert.Contains("/Dashboard/ConfirmReservationResponse/" + first + "?type=1", detail);
+            Assert.Equal((HttpStatusCode)502, (await client.GetAsync("/Dashboard/Booking/" + elsewhere)).StatusCode);
+
+            Assert.Equal("[{\"id\":" + id + ",\"label\":\"Books Hall\"}]", await client.GetStringAsync("/Dashboard/BookingSearch?term=books"));
+            Assert.Equal("[{\"label\":\"Bola Party\"}]", await client.GetStringAsync("/Dashboard/GetNotification?term=Bola&reqType=1"));
+            var customer = site.Client();
+            await customer.LoginAsync("bookscustomer@example.com");
+            var own = await customer.GetStringAsync("/Dashboard/GetNotification?term=Party&reqType=0");
+            Assert.Contains("Cara Party", own);
+            Assert.Contains("Other Hall", await customer.GetStringAsync("/Dashboard/GetNotification?term=Other&reqType=0"));
+        }
+
+        [Fact]
+        public async Task BookingFilterKeepsMatchingBookings()
+        {
+            var (client, id) = await OwnerAsync("filter@example.com", "Filter Hall", "fi");
+            await site.RegisteredClientAsync("filtercustomer@example.com");
+            AddBooking(id, "filtercustomer@example.com", "Ada Wedding", 450, "2027-03-01");
+            AddBooking(id, "filtercustomer@example.com", "Bola Party", 900, "2027-05-10");
+
+            var byPrice = await client.GetStringAsync("/Dashboard/CreateBookingOverview?minPrice=500&page=1");
+            Assert.Contains("Bola Party", byPrice);
+            Assert.DoesNotContain("Ada Wedding", byPrice);
+            var byKeyword = await client.GetStringAsync("/Dashboard/CreateBookingOverview?keyword=ada&page=1");
+            Assert.Contains("Ada Wedding", byKeyword);
+            Assert.DoesNotContain("Bola Party", byKeyword);
+            var byDates = await client.GetStringAsync("/Dashboard/CreateBookingOverview?startDate=2027-02-01&endDate=2027-04-01&page=1");
+            Assert.Contains("Ada Wedding", byDates);
+            Assert.DoesNotContain("Bola Party", byDates);
+        }
+
+        [Fact]
+        public async Task ServiceAdminAnswersReservations()
+        {
+            var (client, id) = await OwnerAsync("answer@example.com", "Answer Hall", "an");
+            await site.RegisteredClientAsync("answercustomer@example.com");
+            var negotiated = AddBooking(id, "answercustomer@example.com", "Ada Wedding", 450, "2027-03-01");
+            var accepted = AddBooking(id, "answercustomer@example.com", "Bola Party", 900, "2027-05-10");
+            var declined = AddBooking(id, "answercustomer@example.com", "Cara Party", 100, "2027-06-10");
+
+            var confirm = "/Dashboard/ConfirmReservationResponse/" + negotiated + "?type=1";
+            Assert.Contains("Offer another price", await client.GetStringAsync(confirm));
+            var reply = await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply", new Dictionary<string, string>
+            {
+                ["bookingId"] = negotiated.ToString(), ["status"] = "In_Negotiation", ["offeredPrice"] = "550", ["reason"] = "Weekend rate"
+            });
+            Assert.Equal("/Dashboard/Booking/" + negotiated, reply.Headers.Location.OriginalString);
+            var response = site.Db(db => db.bookingResponse.Single(r => r.bookingId == negotiated));
+            Assert.Equal(ResponderType.ServiceAdmin, response.responder);
+            Assert.Equal(ReservationStatus.In_Negotiation, response.status);
+            Assert.Equal(550, response.offeredPrice);
+            Assert.Equal("Weekend rate", response.reason);
+            Assert.Equal(ReservationStatus.In_Negotiation, site.Db(db => db.booking.Find(negotiated).status));
+
+            await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply", new Dictionary<string, string>
+            {
+                ["bookingId"] = accepted.ToString(), ["status"] = "Accepted"
+            });
+            await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply", new Dictionary<string, string>
+            {
+                ["bookingId"] = declined.ToString(), ["status"] = "Declined", ["reason"] = "Booked out"
+            });
+            Assert.Equal(ReservationStatus.Accepted, site.Db(db => db.booking.Find(accepted).status));
+            Assert.Equal("Booked out", site.Db(db => db.bookingResponse.Single(r => r.bookingId == declined).reason));
+            Assert.Contains("already accepted", await client.GetStringAsync("/Dashboard/ConfirmReservationResponse/" + accepted + "?type=-1"));
+            Assert.Contains("already declined", await client.GetStringAsync("/Dashboard/ConfirmReservationResponse/" + declined + "?type=0"));
+        }
+
+        [Fact]
+        public async Task ReservationReplyRulesAndStrangers()
+        {
+            var (client, id) = await OwnerAsync("rules@example.com", "Rules Hall", "ru");
+            var (stranger, _) = await OwnerAsync("rulesstranger@example.com", "Stranger Hall", "rs");
+            var booking = AddBooking(id, "rulesstranger@example.com", "Ada Wedding", 450, "2027-03-01");
+            site.Db(db => { db.booking.Find(booking).status = ReservationStatus.In_Negotiation; return db.SaveChanges(); });
+            var confirm = "/Dashboard/ConfirmReservationResponse/" + booking + "?type=0";
+
+            Assert.Equal((HttpStatusCode)502, (await stranger.GetAsync(confirm)).StatusCode);
+            var strangerReply = await stranger.PostFormAsync("/Dashboard/Create", "/Dashboard/ServiceAdminReservationReply",
+                new Dictionary<string, string> { ["bookingId"] = booking.ToString(), ["status"] = "Accepted" });
+            Assert.Equal((HttpStatusCode)502, strangerReply.StatusCode);
+
+            // a booking in negotiation is not negotiated again, as for the customer; nor cancelled here
+            var again = await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply",
+                new Dictionary<string, string> { ["bookingId"] = booking.ToString(), ["status"] = "In_Negotiation", ["offeredPrice"] = "1" });
+            Assert.StartsWith("/Auth/AccessDenied", again.Headers.Location.PathAndQuery);
+            var cancel = await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply",
+                new Dictionary<string, string> { ["bookingId"] = booking.ToString(), ["status"] = "Cancelled" });
+            Assert.Equal(HttpStatusCode.BadRequest, cancel.StatusCode);
+            Assert.Empty(site.Db(db => db.bookingResponse.Where(r => r.bookingId == booking).ToList()));
+        }
+
+        [Fact]
+        public async Task ServiceAdminIsAddedAndRemoved()
+        {
+            var (client, id) = await OwnerAsync("admins@example.com", "Admins Hall", "ad");
+            var helper = await site.RegisteredClientAsync("helper@example.com");
+            var helperId = site.UserId("helper@example.com");
+            var booking = AddBooking(id, "helper@example.com", "Ada Wedding", 450, "2027-03-01");
+            var manage = "/Dashboard/ManageServiceAdmin/" + id + "?email=x%40example.com&name=Admins%20Hall";
+            Assert.Contains("admins@example.com", await client.GetStringAsync(manage));
+            Assert.Equal((HttpStatusCode)502, (await helper.GetAsync(manage)).StatusCode);
+
+            var confirm = "/Dashboard/ConfirmUserAction?serviceId=" + id + "&actionType=addServiceAdmin&email=helper%40example.com";
+            Assert.Contains("Add helper@example.com as an admin of Admins Hall?", await client.GetStringAsync(confirm));
+            var added = await client.PostFormAsync(confirm, "/Dashboard/AddServiceAdmin",
+                new Dictionary<string, string> { ["adminId"] = helperId, ["serviceId"] = id.ToString() });
+            Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+            Assert.Contains("helper@example.com", await client.GetStringAsync(manage));
+            Assert.Contains("Ada Wedding", await helper.GetStringAsync("/Dashboard/Booking/" + booking));
+
+            var removed = await client.PostFormAsync(manage, "/Dashboard/RemoveServiceAdmin",
+                new Dictionary<string, string> { ["adminId"] = helperId, ["serviceId"] = id.ToString() });
+            Assert.StartsWith("/Dashboard/ManageServiceAdmin/" + id, removed.Headers.Location.OriginalString);
+            Assert.False(site.Db(db => db.ventures.Any(v => v.businessId == id && v.userId == helperId)));
+            Assert.Equal((HttpStatusCode)502, (await helper.GetAsync("/Dashboard/Booking/" + booking)).StatusCode);
+        }
+
+        [Fact]
+        public async Task UnknownEmailOrNonAdminGetsConfirmUserActionDefault()
+        {
+            var (client, id) = await OwnerAsync("noemail@example.com", "No Email Hall", "ne");
+            var nobody = await client.GetStringAsync("/Dashboard/ConfirmUserAction?serviceId=" + id + "&email=nobody%40example.com");
+            Assert.Contains("No such user", nobody);
+            var stranger = await site.RegisteredClientAsync("notadmin@example.com");
+            var refused = await stranger.GetStringAsync("/Dashboard/ConfirmUserAction?serviceId=" + id + "&email=notadmin%40example.com");
+            Assert.Contains("No such user", refused);
         }
     }
 }
