@@ -187,7 +187,9 @@ namespace JalsaVel.Tests
             Assert.DoesNotContain("List Band", byPriceAndDate);
             Assert.Contains("No bookings found", await client.GetStringAsync("/Account/FilterUserBooking?page=2"));
 
-            Assert.Contains("Booking with List Hall", await client.GetStringAsync($"/Account/UserBookingDetail/{hallBooking}"));
+            var detail = await client.GetStringAsync($"/Account/UserBookingDetail/{hallBooking}");
+            Assert.Contains("Booking with List Hall", detail);
+            Assert.Contains("1 Main Road, Abia", detail);
             Assert.Contains("value=\"Lee\"", await client.GetStringAsync($"/Account/EditBooking/{hallBooking}"));
             var edited = await client.PostFormAsync($"/Account/EditBooking/{hallBooking}", "/Account/EditBooking", new Dictionary<string, string>
             {

@@ -167,8 +167,8 @@ namespace JalsaVel.Models.ViewModels
             this.businessName = String.IsNullOrEmpty(business.name) ? "N/A" : business.name;
             this.businessEmail = String.IsNullOrEmpty(business.email) ? "N/A" : business.email;
             this.businessPhone = String.IsNullOrEmpty(business.phone.ToString()) ? "N/A" : business.phone.ToString();
-            // A fixed address, not the business's stored address.
-            this.businessAddress = "12 Sample Road, Exampleville";
+            // The business's stored address and state, as BusinessDetail shows them.
+            this.businessAddress = business.address + ", " + business.state.ToString();
             this.eventType = (int) booking.eventType;
             this.askingPrice = booking.price.ToString();
             this.standardPrice = business.price.ToString();
