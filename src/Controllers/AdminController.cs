@@ -92,6 +92,7 @@ namespace JalsaVel.Controllers
         // POST: Admin/CreateUser
         [HttpPost]
         [ActionName("CreateUser")]
+        [Authorize(Roles = "super")]
         [ValidateAntiForgeryToken]
         public async Task<ActionResult> CreateUser(AdminCreateUser userModel)
         {
@@ -107,6 +108,7 @@ namespace JalsaVel.Controllers
                 var result = await _userManager.CreateAsync(user, password);
                 if (result.Succeeded)
                 {
+                    await _userManager.AddToRolesAsync(user, new[] { "regular", new[] { "super", "admin", "owner", "regular" }[(int)userModel.role] }.Distinct());
                     var message = new Message
                     {
                         Destination = user.Email,
@@ -338,14 +340,14 @@ namespace JalsaVel.Controllers
 
             if (model.isServiceAdmin)
             {
-                if (!curRoles.Contains("serviceadmin"))
+                if (!curRoles.Contains("serviceAdmin"))
                 {
                     await _userManager.AddToRoleAsync(user, "serviceadmin");
                 }
             }
             else
             {
-                if (curRoles.Contains("serviceadmin"))
+                if (curRoles.Contains("serviceAdmin"))
                 {
                     await _userManager.RemoveFromRoleAsync(user, "serviceadmin");
                 }
@@ -387,7 +389,7 @@ namespace JalsaVel.Controllers
                 }
                 else
                 {
-                    if (curRoles.Contains("canmanage"))
+                    if (curRoles.Contains("canmanage") && !model.canManageUser)
                     {
                         await _userManager.RemoveFromRoleAsync(user, "canmanage");
                     }
@@ -419,7 +421,7 @@ namespace JalsaVel.Controllers
                 {
                     if (curRoles.Contains("canmanage"))
                     {
-                        if (!curRoles.Contains("canlistservices") && !curRoles.Contains("canlistbookings"))
+                        if (!model.canManageSite)
                         {
                             await _userManager.RemoveFromRoleAsync(user, "canmanage");
                         }
@@ -1013,6 +1015,7 @@ namespace JalsaVel.Controllers
             try
             {
                 business.approved = true;
+                foreach (var v in db.ventures.Where(x => x.businessId == business.ID)) v.approvedByAdmin = true;
                 db.Entry(business).State = EntityState.Modified;
 
                 int res = await db.SaveChangesAsync();
@@ -1023,7 +1026,7 @@ namespace JalsaVel.Controllers
             }
 
 
-            return View(new {msg = msg});
+            return View("ApproveService", msg);
         }
 
         [HttpPost]

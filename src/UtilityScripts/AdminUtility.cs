@@ -75,13 +75,14 @@ namespace JalsaVel.UtilityScripts
         }
 
         /// <summary>
-        /// Only the email is copied onto the new user.
+        /// The email is copied onto the new user, also as its user name.
         /// </summary>
         public AppUser BindListUser(AdminCreateUser user)
         {
             var u = new AppUser();
 
             u.Email = user.Email;
+            u.UserName = user.Email;
             
             return u;
         }
@@ -92,6 +93,7 @@ namespace JalsaVel.UtilityScripts
 
             r.id = review.ID;
             r.cName = review.commenterName;
+            r.comment = review.comment;
 
             // Reviews without a loaded business show "N/A" for both name and category.
             r.bName = review.business == null ? "N/A" : review.business.name;

@@ -80,7 +80,7 @@ namespace JalsaVel.Models.ViewModels
             email = user.Email;
             created = user.created.ToShortDateString();
             isSiteAdmin = roles.Contains("admin") ? true : false;
-            isServiceAdmin = roles.Contains("serviceadmin") ? true : false;
+            isServiceAdmin = roles.Contains("serviceAdmin") ? true : false;
             isSubServiceAdmin = roles.Contains("subserviceadmin") ? true : false;
 
             // All three roles must be present. For example, holding canmanage and canlistservices
