@@ -940,7 +940,7 @@ namespace JalsaVel.Controllers
                 return new StatusCodeResult(400);
             }
 
-            return await Task.Run(() => ViewComponent("manageitemlist", new { id = id, page = page }));
+            return await Task.Run(() => ViewComponent("ManageItemList", new { itemId = id, page = page }));
         }
 
         public ActionResult UserAutoComplete(string term)

@@ -229,5 +229,116 @@ namespace JalsaVel.Tests
             Assert.DoesNotContain("Buy cheap pills", await super.GetStringAsync("/Admin/ManageReviews"));
             Assert.Contains("Dora: Spotless room", await super.GetStringAsync("/Admin/ManageBusiness/" + business));
         }
+
+        private int ListId(string docName)
+        {
+            return site.Db(db => db.itemlist.Single(l => l.docName == docName).ID);
+        }
+
+        private string Items(int listId)
+        {
+            return site.Db(db => db.itemlist.Find(listId).items);
+        }
+
+        [Fact]
+        public async Task ItemListIsCreatedListedAndShown()
+        {
+            var super = await SuperAsync();
+            var created = await super.PostFormAsync("/Admin/CreateItemList", "/Admin/CreateItemList",
+                new Dictionary<string, string> { ["name"] = "Summer picks", ["listType"] = "image" });
+            Assert.Equal("/Admin/ManageSiteList", Location(created));
+            var list = site.Db(db => db.itemlist.Single(l => l.name == "Summer picks"));
+            Assert.Equal(ListType.image, list.listType);
+
+            var lists = await super.GetStringAsync("/Admin/ManageSiteList");
+            Assert.Contains("Summer picks", lists);
+            Assert.Contains("featuredlist", lists);
+            Assert.Contains("gallery", lists);
+            Assert.Contains("The list is empty.", await super.GetStringAsync("/Admin/ManageItemList/" + list.ID));
+            Assert.Contains("The list is empty.", await super.GetStringAsync("/Admin/FilterItemListContent?id=" + list.ID + "&page=1"));
+        }
+
+        [Fact]
+        public async Task ServicesAddedToFeaturedListShowAndOneIsRemoved()
+        {
+            var first = site.AddBusiness("Feature Hall", images: new[] { "feature-hall.jpg" });
+            var second = site.AddBusiness("Feature Band", Category.Entertainment, images: new[] { "feature-band.jpg" });
+            var listId = ListId("featuredlist");
+            var super = await SuperAsync();
+            Assert.Equal("/Admin/AddServiceItem/" + listId, Location(await super.GetAsync("/Admin/AddToList/" + listId)));
+            Assert.Contains("Feature Band", await super.GetStringAsync("/Admin/AddServiceItem/" + listId));
+
+            foreach (var id in new[] { first, second, first })
+            {
+                var added = await super.PostFormAsync("/Admin/AddServiceItem/" + listId, "/Admin/AddServiceItem",
+                    new Dictionary<string, string> { ["itemListId"] = listId.ToString(), ["itemId"] = id.ToString() });
+                Assert.Equal("/Admin/ManageItemList/" + listId, Location(added));
+            }
+            // The service added twice is in the list once.
+            Assert.Single(Regex.Matches(Items(listId), "Feature Hall,feature-hall.jpg"));
+            Assert.DoesNotContain("Feature Hall", await super.GetStringAsync("/Admin/AddServiceItem/" + listId));
+            var entries = await super.GetStringAsync("/Admin/FilterItemListContent?id=" + listId + "&page=1");
+            Assert.Contains("Feature Hall", entries);
+            Assert.Contains("Feature Band", entries);
+
+            Assert.Contains("/uploads/images/feature-hall.jpg", await site.Client().GetStringAsync("/"));
+            Assert.Contains("Feature Band", await site.Client().GetStringAsync("/Business/GetFeaturedComponent?cat=entertainment"));
+
+            await super.PostFormAsync("/Admin/ManageItemList/" + listId, "/Admin/RemoveServiceItemFromList",
+                new Dictionary<string, string> { ["id"] = first.ToString(), ["itemId"] = listId.ToString() });
+            var home = await site.Client().GetStringAsync("/");
+            Assert.DoesNotContain("Feature Hall", home);
+            Assert.Contains("Feature Band", home);
+        }
+
+        [Fact]
+        public async Task ImagesAddedToGalleryListAndOneIsRemoved()
+        {
+            var first = site.AddBusiness("Gallery Garden", images: new[] { "garden-1.jpg", "garden-2.jpg" });
+            var second = site.AddBusiness("Gallery Decor", Category.Decoration, images: new[] { "decor-1.jpg" });
+            var listId = ListId("gallery");
+            var super = await SuperAsync();
+            Assert.Equal("/Admin/AddImageItem/" + listId, Location(await super.GetAsync("/Admin/AddToList/" + listId)));
+            Assert.Contains("garden-2.jpg", await super.GetStringAsync("/Admin/AddImageItem/" + listId));
+
+            var added = await super.PostFormAsync("/Admin/AddImageItem/" + listId, "/Admin/AddImageItem", new Dictionary<string, string>
+            {
+                ["listId"] = listId.ToString(), ["serviceId"] = first.ToString(), ["image"] = "garden-1.jpg|garden-2.jpg|"
+            });
+            Assert.Contains("The chosen images are in the list.", await added.Content.ReadAsStringAsync());
+            await super.PostFormAsync("/Admin/AddImageItem/" + listId, "/Admin/AddImageItem", new Dictionary<string, string>
+            {
+                ["listId"] = listId.ToString(), ["serviceId"] = second.ToString(), ["image"] = "decor-1.jpg|"
+            });
+            var items = Items(listId);
+            Assert.Contains(first + ",Gallery Garden,garden-2.jpg,", items);
+            Assert.Contains(second + ",Gallery Decor,decor-1.jpg,", items);
+
+            var offered = await super.GetStringAsync("/Admin/GetListServiceImageItem?listId=" + listId + "&serviceId=" + first);
+            Assert.Equal(2, Regex.Matches(offered, "In the list").Count);
+            Assert.Contains("decor-1.jpg", await super.GetStringAsync("/Admin/ManageItemList/" + listId));
+
+            await super.PostFormAsync("/Admin/ManageItemList/" + listId, "/Admin/RemoveImageItemFromList", new Dictionary<string, string>
+            {
+                ["id"] = first.ToString(), ["itemId"] = listId.ToString(), ["image"] = "garden-1.jpg"
+            });
+            Assert.DoesNotContain("garden-1.jpg", Items(listId));
+            Assert.Contains("garden-2.jpg", Items(listId));
+        }
+
+        [Fact]
+        public async Task ServicesToAddAreFoundAndUnknownListIsNotFound()
+        {
+            site.AddBusiness("Findable Venue", images: new[] { "findable.jpg" });
+            var super = await SuperAsync();
+            var services = await super.GetStringAsync("/Admin/FilterBusinessListItem?id=" + ListId("featuredlist") + "&origin=addserviceitem&keyword=Findable");
+            Assert.Contains("id=\"services\"", services);
+            Assert.Contains("Findable Venue", services);
+            var images = await super.GetStringAsync("/Admin/FilterBusinessListItem?id=" + ListId("gallery") + "&origin=addimageitem&keyword=Findable");
+            Assert.Contains("findable.jpg", images);
+            Assert.DoesNotContain("id=\"services\"", images);
+
+            Assert.Equal(HttpStatusCode.NotFound, (await super.GetAsync("/Admin/AddToList/9999")).StatusCode);
+        }
     }
 }
