@@ -117,7 +117,7 @@ namespace JalsaVel.Controllers
 
                 string url = Url.Action("reservationportal", "account", new { id = token.id, value = token.value, reservation = bk.ID }); //create the url string
                 //create a redirect url that leads to the reservation portal
-                string newUrl = Url.Action("redirecttobooking", "auth", new { returnUrl = url });
+                string newUrl = Url.Action("redirecttobooking", "auth", new { returnUrl = url }, Request.Scheme);
 
                 //Create a new message to bk client with url
                 var message = new Message

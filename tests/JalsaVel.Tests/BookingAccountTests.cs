@@ -91,7 +91,7 @@ namespace JalsaVel.Tests
             Assert.Equal(ReservationStatus.Not_Started, site.Db(db => db.booking.Find(id).status));
 
             var link = MailedLink("linker@example.com");
-            Assert.StartsWith("/auth/redirecttobooking?returnUrl=", link);
+            Assert.StartsWith("http://localhost/auth/redirecttobooking?returnUrl=", link);
             var client = await site.RegisteredClientAsync("linker@example.com");
             var portal = (await client.GetAsync(link)).Headers.Location.OriginalString;
             var detail = await client.GetAsync(portal);
