@@ -56,7 +56,7 @@ namespace JalsaVel.Controllers
                 email = user.Email
             };
 
-            return View();
+            return View(info);
         }
 
         public async Task<IActionResult> EditAccount()

@@ -246,6 +246,7 @@ namespace JalsaVel.Controllers
                 venture.businessId = business.ID;
                 venture.user = user;
                 venture.userId = user.Id;
+                venture.approvedByAdmin = true;
                 db.ventures.Add(venture);
                 int res = await db.SaveChangesAsync();
                 return RedirectToAction("ListBusiness");

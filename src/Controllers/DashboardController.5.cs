@@ -48,6 +48,8 @@ namespace JalsaVel.Controllers
             if (!check)
                 return StatusCode(502);
             var details = new BookingDetails(model, _b);
+            var resp = await db.bookingResponse.Where(r => r.bookingId == model.ID).OrderByDescending(r => r.created).FirstOrDefaultAsync();
+            if (resp != null) details.response = new ManageReservationResponse(resp);
             return View(details);
         }
         public async Task<IActionResult> BookingSearch(string term)

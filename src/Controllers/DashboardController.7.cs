@@ -70,6 +70,8 @@ namespace JalsaVel.Controllers
                 db.ventures.Add(newVenture);
 
                 int result = await db.SaveChangesAsync();
+                if (!await _userManager.IsInRoleAsync(user, "serviceAdmin"))
+                    await _userManager.AddToRoleAsync(user, "serviceAdmin");
                 if (result > 0)
                     Response.StatusCode = 200;
             }

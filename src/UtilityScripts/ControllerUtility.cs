@@ -220,6 +220,12 @@ namespace JalsaVel.UtilityScripts
             busModel.cancel = bus.cancel;
             busModel.standardRefund = bus.refundAmount;
             busModel.daysToCancel = bus.daysToCancel;
+            busModel.address = bus.address;
+            busModel.state = bus.state;
+            busModel.capacity = bus.capacity;
+            busModel.price = bus.price;
+            busModel.flexLocation = bus.flexLocation;
+            busModel.extraDetails = bus.extraDetails;
             return busModel;
         }
         /// <summary>
@@ -245,6 +251,11 @@ namespace JalsaVel.UtilityScripts
                 busModel.cancel = draft.cancel;
                 busModel.refundAmount = draft.standardRefund;
                 busModel.daysToCancel = draft.daysToCancel;
+                busModel.state = draft.state;
+                busModel.capacity = draft.capacity;
+                busModel.price = draft.price;
+                busModel.flexLocation = draft.flexLocation;
+                busModel.extraDetails = draft.extraDetails;
             }
             catch (Exception ) { }
             return busModel;
@@ -269,6 +280,11 @@ namespace JalsaVel.UtilityScripts
             edit.cancel = draft.cancel;
             edit.standardRefund = draft.refundAmount;
             edit.daysToCancel = draft.daysToCancel;
+            edit.state = draft.state;
+            edit.capacity = draft.capacity;
+            edit.price = draft.price;
+            edit.flexLocation = draft.flexLocation;
+            edit.extraDetails = draft.extraDetails;
             return edit;
         }
         /// <summary>
@@ -282,6 +298,9 @@ namespace JalsaVel.UtilityScripts
         {
             if (amenities == null || amenities.Length < 1) amenities = ""; 
             if(am ==null) am = new Amenities();
+            // A given row starts cleared, so amenities left out of the string are taken away.
+            else foreach (var property in am.GetType().GetProperties())
+                if (property.PropertyType == typeof(bool)) property.SetValue(am, false);
             string[] split = amenities.Split('|');
             Array.Resize(ref split, split.Length - 1);
             am.SetAmenities(split);

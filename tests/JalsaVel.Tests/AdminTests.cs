@@ -152,7 +152,7 @@ namespace JalsaVel.Tests
         public async Task ListingsAreFilteredApprovedGivenOwnersAndDeleted()
         {
             await site.RegisteredClientAsync("first-owner@example.com");
-            await site.RegisteredClientAsync("second-owner@example.com");
+            var secondOwner = await site.RegisteredClientAsync("second-owner@example.com");
             var id = site.AddBusiness("Pending Palace", price: 700, approved: false, ownerId: site.UserId("first-owner@example.com"));
             var other = site.AddBusiness("Catering Corner", Category.Catering, price: 50);
             var super = await SuperAsync();
@@ -176,6 +176,7 @@ namespace JalsaVel.Tests
             var owners = await super.GetStringAsync("/Admin/AdminAddOwner/" + id);
             Assert.Contains("first-owner@example.com", owners);
             Assert.Contains("second-owner@example.com", owners);
+            Assert.Equal(HttpStatusCode.OK, (await secondOwner.GetAsync("/Dashboard/Details/" + id)).StatusCode);
             var unknown = await super.PostFormAsync("/Admin/AdminAddOwner/" + id, "/Admin/AdminAddOwner",
                 new Dictionary<string, string> { ["id"] = id.ToString(), ["newOwner"] = "nobody@example.com" });
             Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
@@ -280,6 +281,7 @@ namespace JalsaVel.Tests
             var entries = await super.GetStringAsync("/Admin/FilterItemListContent?id=" + listId + "&page=1");
             Assert.Contains("Feature Hall", entries);
             Assert.Contains("Feature Band", entries);
+            Assert.Matches("featuredlist</a></td>\\s*<td>2</td>", await super.GetStringAsync("/Admin/ManageSiteList"));
 
             Assert.Contains("/uploads/images/feature-hall.jpg", await site.Client().GetStringAsync("/"));
             Assert.Contains("Feature Band", await site.Client().GetStringAsync("/Business/GetFeaturedComponent?cat=entertainment"));

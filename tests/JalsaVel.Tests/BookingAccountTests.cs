@@ -131,6 +131,7 @@ namespace JalsaVel.Tests
                 ["email"] = "owner2@example.com", ["confirmemail"] = "owner2@example.com", ["password"] = "Passw0rd"
             });
             Assert.Equal("/Account", changed.Headers.Location.OriginalString);
+            Assert.Contains("Signed in as owner2@example.com", await client.GetStringAsync("/Account"));
             var password = await client.PostFormAsync("/Account/EditPassword", "/Account/EditPassword", new Dictionary<string, string>
             {
                 ["oldpassword"] = "Passw0rd", ["newpassword"] = "NewPassw0rd", ["confirmpassword"] = "NewPassw0rd"
@@ -190,7 +191,9 @@ namespace JalsaVel.Tests
             var detail = await client.GetStringAsync($"/Account/UserBookingDetail/{hallBooking}");
             Assert.Contains("Booking with List Hall", detail);
             Assert.Contains("1 Main Road, Abia", detail);
-            Assert.Contains("value=\"Lee\"", await client.GetStringAsync($"/Account/EditBooking/{hallBooking}"));
+            var editForm = await client.GetStringAsync($"/Account/EditBooking/{hallBooking}");
+            Assert.Contains("value=\"Lee\"", editForm);
+            Assert.Matches("name=\"bookingprice\"[^>]*value=\"500\"", editForm);
             var edited = await client.PostFormAsync($"/Account/EditBooking/{hallBooking}", "/Account/EditBooking", new Dictionary<string, string>
             {
                 ["id"] = hallBooking.ToString(), ["name"] = "Lee Edited", ["eventStart"] = "2027-03-01", ["eventEnd"] = "2027-03-04", ["bookingprice"] = "520"

@@ -98,18 +98,27 @@ namespace JalsaVel.Tests
         {
             var client = await site.RegisteredClientAsync("draft@example.com");
             var form = Listing("Draft One");
+            form["flexLocation"] = "true";
             Assert.Equal("\"success\"", await PostMultipartAsync(client, "/Dashboard/Create", "/Dashboard/CreateDraft", form, "dlogo.gif", "d1.gif"));
             Assert.Equal("\"success\"", await PostMultipartAsync(client, "/Dashboard/Create", "/Dashboard/CreateDraft", Listing("Draft Two"), "elogo.gif", "e1.gif"));
             var (one, two) = site.Db(db => (db.businessDraft.Single(d => d.name == "Draft One"), db.businessDraft.Single(d => d.name == "Draft Two")));
             Assert.Equal(site.UserId("draft@example.com"), one.userId);
+            Assert.Equal(("1 Road", (CityState)14, 100, 500, true, "No pets"), (one.address, one.state, one.capacity, one.price, one.flexLocation, one.extraDetails));
+            var editDraft = await client.GetStringAsync("/Dashboard/EditDraft/" + one.ID);
+            Assert.Matches("selected=\"selected\" value=\"14\"", editDraft);
+            Assert.Matches("name=\"price\"[^>]*value=\"500\"", editDraft);
+            Assert.Contains("No pets</textarea>", editDraft);
             var index = await client.GetStringAsync("/Dashboard");
             Assert.Contains("/Dashboard/EditDraft/" + one.ID, index);
             Assert.Contains("/Dashboard/Discard/" + two.ID, index);
 
             form["id"] = one.ID.ToString();
             form["name"] = "Draft One Edited";
+            form["state"] = "30";
+            form["price"] = "300";
             Assert.Equal("\"success\"", await PostMultipartAsync(client, "/Dashboard/EditDraft/" + one.ID, "/Dashboard/EditDraft", form, null));
-            Assert.Equal("Draft One Edited", site.Db(db => db.businessDraft.Find(one.ID).name));
+            var edited = site.Db(db => db.businessDraft.Find(one.ID));
+            Assert.Equal(("Draft One Edited", (CityState)30, 300), (edited.name, edited.state, edited.price));
 
             Assert.Equal("\"success\"", await PostMultipartAsync(client, "/Dashboard/EditDraft/" + one.ID, "/Dashboard/DraftToProduct", form, null, "d2.gif"));
             site.Db(db =>
@@ -117,7 +126,7 @@ namespace JalsaVel.Tests
                 var business = db.business.Single(b => b.name == "Draft One Edited");
                 Assert.Equal("dlogo.gif", business.logo);
                 Assert.Equal("d1.gif|d2.gif|", business.images);
-                Assert.Equal(500, business.price);
+                Assert.Equal(300, business.price);
                 Assert.Equal(site.UserId("draft@example.com"), db.ventures.Single(v => v.businessId == business.ID).userId);
                 Assert.Null(db.businessDraft.Find(one.ID));
                 return 0;
@@ -190,7 +199,7 @@ namespace JalsaVel.Tests
             Assert.Contains("value=\"parking|security|\"", page);
             Assert.Contains("name=\"id\" value=\"" + id + "\"", page);
 
-            var form = Listing("Edit Hall", 650, "parking|security|stage|");
+            var form = Listing("Edit Hall", 650, "parking|stage|");
             form["id"] = id.ToString();
             form["daysToCancel"] = "14";
             Assert.Equal("\"Success\"", await PostMultipartAsync(client, "/Dashboard/Edit/" + id, "/Dashboard/Edit", form, "ednew.gif", "ed3.gif"));
@@ -201,7 +210,8 @@ namespace JalsaVel.Tests
                 Assert.Equal("ednew.gif", business.logo);
                 Assert.Equal("ed1.gif|ed2.gif|ed3.gif|", business.images);
                 Assert.Equal(14, db.policy.Single(p => p.businessId == id).daysToCancel);
-                Assert.True(db.amenities.Single(a => a.businessId == id).stage);
+                var amenity = db.amenities.Single(a => a.businessId == id);
+                Assert.True(amenity.parking && amenity.stage && !amenity.security);
                 return 0;
             });
             Assert.False(ImageExists("edlogo.gif"));
@@ -328,6 +338,7 @@ namespace JalsaVel.Tests
             Assert.Equal(550, response.offeredPrice);
             Assert.Equal("Weekend rate", response.reason);
             Assert.Equal(ReservationStatus.In_Negotiation, site.Db(db => db.booking.Find(negotiated).status));
+            Assert.Contains("From ServiceAdmin: offered price 550. Weekend rate", await client.GetStringAsync("/Dashboard/Booking/" + negotiated));
 
             await client.PostFormAsync(confirm, "/Dashboard/ServiceAdminReservationReply", new Dictionary<string, string>
             {
@@ -385,6 +396,8 @@ namespace JalsaVel.Tests
             Assert.Equal(HttpStatusCode.OK, added.StatusCode);
             Assert.Contains("helper@example.com", await client.GetStringAsync(manage));
             Assert.Contains("Ada Wedding", await helper.GetStringAsync("/Dashboard/Booking/" + booking));
+            await helper.LoginAsync("helper@example.com");
+            Assert.Contains("Admins Hall", await helper.GetStringAsync("/Dashboard"));
 
             var removed = await client.PostFormAsync(manage, "/Dashboard/RemoveServiceAdmin",
                 new Dictionary<string, string> { ["adminId"] = helperId, ["serviceId"] = id.ToString() });

@@ -16,9 +16,9 @@ namespace JalsaVel.Models.ViewModels
         public AdminListItem(ItemList l)
         {
             this.id = l.ID;
-            // Counts '|'-separated entries, e.g. "a|b|c" gives 3; an empty or null string shows
+            // Counts '|'-separated entries, e.g. "a|b|c|" gives 3; an empty or null string shows
             // "Empty".
-            this.itemCount = (String.IsNullOrEmpty(l.items)) ? "Empty" : l.items.Split('|').Count().ToString();
+            this.itemCount = (String.IsNullOrEmpty(l.items)) ? "Empty" : l.items.Split('|', StringSplitOptions.RemoveEmptyEntries).Count().ToString();
             this.name = l.name;
             this.created = l.created.ToString();
         }

@@ -76,7 +76,7 @@ namespace JalsaVel.Models.ViewModels
         }
 
         /// <summary>
-        /// Prefills an edit form; price is not copied, so bookingprice stays 0 unless resubmitted.
+        /// Prefills an edit form from the saved booking, its price included.
         /// </summary>
         public EditBooking(Booking booking)
         {
@@ -88,6 +88,7 @@ namespace JalsaVel.Models.ViewModels
             this.eventStart = booking.eventStart;
             this.eventEnd = booking.eventEnd;
             this.eventType = booking.eventType;
+            this.bookingprice = booking.price;
         }
     }
 
