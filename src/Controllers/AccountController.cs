@@ -94,7 +94,9 @@ namespace JalsaVel.Controllers
                 var user = await _userManager.GetUserAsync(User);
                 user.Email = userEdit.email;
                 user.UserName = userEdit.email;
-                await _userManager.UpdateAsync(user);
+                var result = await _userManager.UpdateAsync(user);
+                foreach (var error in result.Errors) ModelState.AddModelError("", error.Description);
+                if (!result.Succeeded) return View(userEdit);
                 return RedirectToAction("Index");
             }
 
@@ -120,9 +122,8 @@ namespace JalsaVel.Controllers
             var userId = await _userManager.GetUserIdAsync(user);
             if (await _userManager.CheckPasswordAsync(user, edit.oldpassword))
             {
-                var ph = new Microsoft.AspNetCore.Identity.PasswordHasher<string>();
-                user.PasswordHash = ph.HashPassword(userId, edit.newpassword);
-                var result = await _userManager.UpdateAsync(user);
+                var result = await _userManager.ChangePasswordAsync(user, edit.oldpassword, edit.newpassword);
+                if (result.Succeeded) await _signInManager.RefreshSignInAsync(user);
                 if (result.Succeeded) return RedirectToAction("Index");
             }
 
@@ -150,12 +151,12 @@ namespace JalsaVel.Controllers
                 return new StatusCodeResult(403);
             }
             
-            Guid tokenId = new Guid(id);
-            Guid tokenValue = new Guid(value);
+            if (!Guid.TryParse(id, out Guid tokenId) || !Guid.TryParse(value, out Guid tokenValue))
+                return new StatusCodeResult(403);
             
             //Verify coresponding token exist
             var token = await db.token.FirstOrDefaultAsync(t => t.id == tokenId);
-            if (token == null || token.value != tokenValue)
+            if (token == null || token.value != tokenValue || token.bookingId != reservation)
             {
                  //Token invalid
                 return new StatusCodeResult(403);
@@ -208,6 +209,7 @@ namespace JalsaVel.Controllers
             {
                 return new StatusCodeResult(404);
             }
+            if (booking.customerId != _userManager.GetUserId(User)) return new StatusCodeResult(403);
             db.booking.Remove(booking);
             await db.SaveChangesAsync();
             return RedirectToAction("ListUserBooking");
@@ -227,6 +229,7 @@ namespace JalsaVel.Controllers
             {
                 return new StatusCodeResult(404);
             }
+            if (booking.customerId != _userManager.GetUserId(User)) return new StatusCodeResult(403);
 
             EditBooking edit = new EditBooking(booking);
 
@@ -244,6 +247,7 @@ namespace JalsaVel.Controllers
             {
                 return new StatusCodeResult(404);
             }
+            if (booking.customerId != _userManager.GetUserId(User)) return new StatusCodeResult(403);
 
             booking.BindBooking(edit);
             //Update the existing booking entry in the database
@@ -358,10 +362,14 @@ namespace JalsaVel.Controllers
             if(!id.HasValue || !type.HasValue){
                 return new StatusCodeResult(404);
             }
+            var booking = await db.booking.FindAsync(id);
+            if (booking != null && booking.customerId != _userManager.GetUserId(User)) return new StatusCodeResult(403);
             return await Task.Run(() => ViewComponent("CustomerReservationResponse", new {id, responseType = type}));
         }
 
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> CustomerAcceptReservation(int? id)
         {
             if(!id.HasValue) return new NotFoundResult();
@@ -369,6 +377,7 @@ namespace JalsaVel.Controllers
             var booking = await db.booking.FindAsync(id);
 
             try{
+                if(booking.customerId != _userManager.GetUserId(User)) return new ForbidResult();
                 if(booking.status == ReservationStatus.Declined)return new ForbidResult();
 
                 booking.status = ReservationStatus.Accepted;
@@ -390,12 +399,15 @@ namespace JalsaVel.Controllers
             }
         }
         
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> CustomerDeclineReservation(ManageReservationResponse response)
         {
             if(response == null) return NotFound();
 
             try{
                 var booking = await db.booking.FindAsync(response.bookingId);
+                if(booking.customerId != _userManager.GetUserId(User)) return Forbid();
                 
                 ReservationResponse saveResponse = new ReservationResponse
                 {
@@ -418,11 +430,14 @@ namespace JalsaVel.Controllers
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> CustomerNegotiateReservation(ManageReservationResponse response){
             if(response == null) return BadRequest();
 
             try{
                 var booking = await db.booking.FindAsync(response.bookingId);
+                if(booking.customerId != _userManager.GetUserId(User)) return Forbid();
                 if(booking.status == ReservationStatus.In_Negotiation) return Forbid();
                 booking.status = ReservationStatus.In_Negotiation;
 

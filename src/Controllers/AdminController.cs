@@ -117,11 +117,14 @@ namespace JalsaVel.Controllers
                     };
                     await ControllerUtility.SendEmailAsync(message);
                 }
+                foreach (var error in result.Errors) ModelState.AddModelError("", error.Description);
+                if (!result.Succeeded) return View(userModel);
 
                 return RedirectToAction("ListUsers");
             }
             catch
             {
+                ModelState.AddModelError("", "Unable To Save Changes, Try Again");
                 return View(userModel);
             }
         }
@@ -300,10 +303,14 @@ namespace JalsaVel.Controllers
             }
 
             var user = await _userManager.FindByIdAsync(model.id);
+            if (user == null)
+            {
+                return NotFound();
+            }
             var curRoles = await _userManager.GetRolesAsync(user);
             var currentUser = await _userManager.GetUserAsync(User);
             var curUserRoles = await _userManager.GetRolesAsync(currentUser);
-            if (curRoles.Contains("super") && !curUserRoles.Contains("super"))
+            if ((curRoles.Contains("super") && !curUserRoles.Contains("super")) || user.Id == currentUser.Id)
             {
                 return Forbid();
             }
@@ -605,7 +612,7 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> FilterUsers(UserFilter filter)
         {
             var list = _userManager.Users;
-            var userModels = list.Where(u => u.UserName.Contains(filter.keyword)).Take(10).AsNoTracking<AppUser>().Select(u => new AdminListUser(u, u.venture.Any()));
+            var userModels = list.Where(u => u.UserName.Contains(filter.keyword)).AsNoTracking<AppUser>().Select(u => new AdminListUser(u, u.venture.Any()));
             var page = filter.page == 0 ? 1 : filter.page;
             var paginatedList = await PaginatedList<AdminListUser>.CreateAsync(userModels, page, 10);
             return PartialView("_ListUsers", paginatedList);
@@ -658,6 +665,7 @@ namespace JalsaVel.Controllers
             }
             catch (Exception)
             {
+                ModelState.AddModelError("", "Unable To Save Changes, Try Again");
             }
 
             return View(listModel);
@@ -775,6 +783,7 @@ namespace JalsaVel.Controllers
             catch (Exception)
             {
                 // Add failed
+                return new StatusCodeResult(502);
             }
 
             return RedirectToAction("ManageItemList", new { id = itemListId});            

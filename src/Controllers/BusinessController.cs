@@ -114,6 +114,8 @@ namespace JalsaVel.Controllers
                 db.booking.Add(bk);
                 db.token.Add(token);
                 await db.SaveChangesAsync(); //Save changes to db
+                token.bookingId = bk.ID;
+                await db.SaveChangesAsync();
 
                 string url = Url.Action("reservationportal", "account", new { id = token.id, value = token.value, reservation = bk.ID }); //create the url string
                 //create a redirect url that leads to the reservation portal

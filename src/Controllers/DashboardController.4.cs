@@ -24,9 +24,9 @@ namespace JalsaVel.Controllers
             if (!String.IsNullOrEmpty(filter.keyword))
             {
                 businesses = ControllerUtility.BusinessKeywordSearch(businesses, filter.keyword.ToLower());
-                // A new keyword restarts paging at the first page, because the filtered result may
-                // have fewer pages than the page the user was on.
-                filter.page = 1;
+                // A new keyword comes from the search form without a page and restarts paging at the
+                // first page; the pager's links carry the keyword with the page they ask for.
+                if (filter.page == 0) filter.page = 1;
             }
 
             var selection = businesses.Select(b => new BusinessListing(b));

@@ -38,6 +38,8 @@ namespace JalsaVel.Controllers
             if (id == -1)
                 return StatusCode(400);
             var model = await db.booking.FindAsync(id);
+            if (model == null)
+                return StatusCode(404);
             var _b = await db.business.FindAsync(model.businessId);
             var venture = db.ventures.Where(v => v.businessId == _b.ID);
             var user = await _userManager.GetUserAsync(User);

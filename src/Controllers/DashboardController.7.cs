@@ -54,6 +54,8 @@ namespace JalsaVel.Controllers
             return Json(data);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> AddServiceAdmin(AddServiceAdminForm form)
         {
             var curUser = await _userManager.GetUserAsync(User);

@@ -150,6 +150,7 @@ namespace JalsaVel.Controllers
         {
             bool valid = ModelState.IsValid;
             string err_msg = "";
+            if (!valid) return Json("Invalid Business Details, Please Check the Form");
 
             try
             {
@@ -246,7 +247,7 @@ namespace JalsaVel.Controllers
             }
 
             BusinessDraft draft = await db.businessDraft.FindAsync(id);
-            if (draft == null)
+            if (draft == null || draft.userId != _userManager.GetUserId(User))
             {
                 return new StatusCodeResult(StatusCodes.Status404NotFound);
             }
@@ -261,7 +262,7 @@ namespace JalsaVel.Controllers
         public async Task<JsonResult> EditDraft(EditBusiness draftModel)
         {
             BusinessDraft draft = await db.businessDraft.FindAsync(draftModel.id);
-            if (draft == null)
+            if (draft == null || draft.userId != _userManager.GetUserId(User))
             {
                 return Json("error");
             }
@@ -298,7 +299,7 @@ namespace JalsaVel.Controllers
             Business business = utility.BindBusinessModel(draft);
             //the listing keeps the draft's logo and images
             BusinessDraft saved = await db.businessDraft.FindAsync(draft.id);
-            if (saved == null) return Json("error");
+            if (saved == null || saved.userId != _userManager.GetUserId(User)) return Json("error");
             business.logo = saved.logo;
 
             string logo = await utility.SaveImageAsync(Request.Form.Files["logo"]);
@@ -412,6 +413,7 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> DeleteConfirmed(int id)
         {
             Business business = await db.business.FindAsync(id);
+            if (business == null) return new StatusCodeResult(StatusCodes.Status404NotFound);
 
             AppUser user = await _userManager.GetUserAsync(User);
             string userId = await _userManager.GetUserIdAsync(user);
@@ -423,6 +425,7 @@ namespace JalsaVel.Controllers
             try
             {
                 db.business.Remove(business);
+                await db.SaveChangesAsync();
 
                 utility.DeleteImage(business.logo);
                 string[] images = business.images.Split('|');
@@ -430,8 +433,6 @@ namespace JalsaVel.Controllers
                 {
                     utility.DeleteImage(images[i]);
                 }
-
-                await db.SaveChangesAsync();
             }
             catch (Exception ex)
             {
@@ -460,7 +461,7 @@ namespace JalsaVel.Controllers
 
 
             BusinessDraft draft = await db.businessDraft.FindAsync(id);
-            if (draft == null)
+            if (draft == null || draft.userId != _userManager.GetUserId(User))
             {
                 return new StatusCodeResult(StatusCodes.Status404NotFound);
             }
@@ -475,6 +476,7 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> DiscardDraft(int id)
         {
             BusinessDraft draft = await db.businessDraft.FindAsync(id);
+            if (draft == null || draft.userId != _userManager.GetUserId(User)) return new StatusCodeResult(StatusCodes.Status404NotFound);
 
             try
             {
@@ -502,6 +504,7 @@ namespace JalsaVel.Controllers
 
         [Authorize(Roles = "serviceAdmin")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<JsonResult> DeleteImage(DeleteImage delete)
         {
             string msg = "error";
@@ -510,7 +513,8 @@ namespace JalsaVel.Controllers
                 Business bus = await db.business.FindAsync(delete.id);
                 AppUser user = await _userManager.GetUserAsync(User);
                 string userId = await _userManager.GetUserIdAsync(user);
-                if (ControllerUtility.IsOwner(bus.venture, userId))
+                if (bus != null && ControllerUtility.IsOwner(bus.venture, userId) &&
+                    (delete.name == bus.logo || ("|" + bus.images).Contains("|" + delete.name + "|")))
                 {
                     utility.DeleteImage(delete.name);
                     if (delete.name != bus.logo)
@@ -518,7 +522,7 @@ namespace JalsaVel.Controllers
                         string temp = delete.name + "|";
                         try
                         {
-                            int index = bus.images.IndexOf(temp);
+                            int index = ("|" + bus.images).IndexOf("|" + temp);
                             string tempImage = bus.images.Remove(index, temp.Length);
                             bus.images = tempImage;
                         }

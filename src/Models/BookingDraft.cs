@@ -19,7 +19,7 @@ namespace JalsaVel.Models
         public int capacity { get; set; }
         public int price { get; set; }
         public EventType eventType { get; set; }
-        public int phone { get; set; }
+        public string phone { get; set; }
         public string email { get; set; }
 
         public Business business { get; set; }

@@ -14,7 +14,7 @@ namespace JalsaVel.Models
         public string name { get; set; }
         public int featuredIndex { get; set; }
         public string email { get; set; }
-        public int phone { get; set; }
+        public string phone { get; set; }
         public string website { get; set; }
         public Category category { get; set; }
         public string description { get; set; }

@@ -7,6 +7,10 @@ namespace JalsaVel.Models {
     public class Token {
         public Guid id { get; set; }
         public Guid value { get; set; }
+        /// <summary>
+        /// The booking whose mailed link carries the token; the portal opens no other.
+        /// </summary>
+        public int bookingId { get; set; }
 
         public Token()
         {

@@ -29,16 +29,15 @@ namespace JalsaVel.UtilityScripts
             {
                 for (var i = 0; i < strLength; i++)
                 {
-                    // The same draw n (0 to 25) is used for all three kinds, so a digit entry
-                    // appends n as text and may add two characters, e.g. 17 adds "17"; the result
-                    // can be longer than strLength.
+                    // A digit entry draws its own digit (0 to 9), so every entry adds one character
+                    // and the result is strLength long.
                     var c = NextInt(r, 3);
                     var n = NextInt(r, alphabet.Length);
 
                     switch (c)
                     {
                         case 0:
-                            result += n.ToString();
+                            result += NextInt(r, 10).ToString();
                             break;
                         case 1:
                             result += alphabet[n];

@@ -147,7 +147,7 @@ namespace JalsaVel.UtilityScripts
             EditBusiness busViewModel = new EditBusiness();
             if (bus.name != null) busViewModel.name = bus.name;
             if (bus.email != null) busViewModel.email = bus.email;
-            if (bus.phone != 0) busViewModel.phone = bus.phone;
+            if (bus.phone != null) busViewModel.phone = bus.phone;
             if (bus.website != null) busViewModel.website = bus.website;
             if (bus.description != null) busViewModel.description = bus.description;
             busViewModel.busLogo = String.IsNullOrEmpty(bus.logo) ? "" : bus.logo;
@@ -211,7 +211,7 @@ namespace JalsaVel.UtilityScripts
             BusinessDraft busModel = new BusinessDraft();
             if (bus.name != null) busModel.name = bus.name;
             if (bus.email != null) busModel.email = bus.email;
-            if (bus.phone != 0) busModel.phone = bus.phone;
+            if (bus.phone != null) busModel.phone = bus.phone;
             if (bus.website != null) busModel.website = bus.website;
             if (bus.description != null) busModel.description = bus.description;
             busModel.amenities = bus.amenities;
@@ -242,7 +242,7 @@ namespace JalsaVel.UtilityScripts
                 busModel.name = draft.name;
                 busModel.address = draft.address;
                 if (draft.email != null) busModel.email = draft.email;
-                if (draft.phone != 0) busModel.phone = draft.phone;
+                if (draft.phone != null) busModel.phone = draft.phone;
                 if (draft.website != null) busModel.website = draft.website;
                 if (draft.description != null) busModel.description = draft.description;
                 busModel.amenities = draft.amenities;
@@ -271,7 +271,7 @@ namespace JalsaVel.UtilityScripts
             edit.name = draft.name;
             edit.address = draft.address;
             if (draft.email != null) edit.email = draft.email;
-            if (draft.phone != 0) edit.phone = draft.phone;
+            if (draft.phone != null) edit.phone = draft.phone;
             if (draft.website != null) edit.website = draft.website;
             if (draft.description != null) edit.description = draft.description;
             edit.amenities = draft.amenities;
@@ -368,12 +368,12 @@ namespace JalsaVel.UtilityScripts
                 bool saved = false;
                 int i = 1;
                 String temp = name;
-                name = uploadedName;
+                name = Path.GetFileName(newFileName);
                 while (saved == false)
                 {
                     if (File.Exists(newFileName))
                     {
-                        name = temp + i.ToString() + ".jpg";
+                        name = temp + i.ToString() + Path.GetExtension(uploadedName);
                         newFileName = Path.Combine(path, name);
                         i++;
                     }

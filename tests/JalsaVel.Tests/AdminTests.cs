@@ -59,6 +59,13 @@ namespace JalsaVel.Tests
             Assert.DoesNotContain(SiteFactory.SuperEmail, filtered);
 
             Assert.Contains("listed-user@example.com", await super.GetStringAsync("/Admin/UserAutoComplete?term=listed"));
+
+            site.Db(db =>
+            {
+                for (var i = 0; i < 11; i++) db.Users.Add(new AppUser { UserName = $"pager-{i}@example.com", Email = $"pager-{i}@example.com" });
+                return db.SaveChanges();
+            });
+            Assert.Contains("pager-", await super.GetStringAsync("/Admin/FilterUsers?keyword=pager-&page=2"));
         }
 
         [Fact]
@@ -74,6 +81,8 @@ namespace JalsaVel.Tests
 
             var mail = Assert.Single(site.MailsTo("made-admin@example.com"));
             var password = Regex.Match(mail, "Your Password ------ ([A-Za-z0-9]+) ").Groups[1].Value;
+            Assert.Equal(8, password.Length);
+            Assert.All(Enumerable.Range(0, 20), _ => Assert.Equal(8, new JalsaVel.UtilityScripts.AdminUtility(null).GeneratePassword(8).Length));
             var client = site.Client();
             Assert.Equal("/Home", Location(await client.LoginAsync("made-admin@example.com", password)));
             Assert.Contains("dashboard-menu", await client.GetStringAsync("/Admin/Index"));
@@ -146,6 +155,12 @@ namespace JalsaVel.Tests
             var client = site.Client();
             await client.LoginAsync("promoted@example.com");
             Assert.Contains("promoted@example.com", await client.GetStringAsync("/Admin/ListUsers"));
+
+            // An admin does not change its own roles.
+            form["isServiceAdmin"] = "true";
+            var self = await client.PostFormAsync("/Admin/Index", "/Admin/ManageUser", form);
+            Assert.Contains("/Auth/AccessDenied", Location(self));
+            Assert.DoesNotContain("serviceAdmin", Roles("promoted@example.com"));
         }
 
         [Fact]

@@ -112,6 +112,11 @@ namespace JalsaVel.Tests
             var portal = (await client.GetAsync(MailedLink("tokens@example.com"))).Headers.Location.OriginalString;
             var wrong = Regex.Replace(portal, "value=[0-9a-f-]+", "value=" + Guid.NewGuid());
             Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync(wrong)).StatusCode);
+            // The token opens only the booking it was mailed for.
+            await BookAsync(site.Client(), service, "tokens2@example.com");
+            var other = BookingId("tokens2@example.com", service);
+            Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync(Regex.Replace(portal, "reservation=[0-9]+", "reservation=" + other))).StatusCode);
+            Assert.Null(site.Db(db => db.booking.Find(other).customerId));
             Assert.Null(site.Db(db => db.booking.Find(BookingId("tokens@example.com", service)).customerId));
             Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync(portal)).StatusCode);
 
@@ -151,6 +156,11 @@ namespace JalsaVel.Tests
             });
             Assert.Equal(HttpStatusCode.OK, differ.StatusCode);
             Assert.Contains("The emails do not match", await differ.Content.ReadAsStringAsync());
+            var taken = await client.PostFormAsync("/Account/EditAccount", "/Account/EditAccount", new Dictionary<string, string>
+            {
+                ["email"] = SiteFactory.SuperEmail, ["confirmemail"] = SiteFactory.SuperEmail, ["password"] = "Passw0rd"
+            });
+            Assert.Contains("is already taken", await taken.Content.ReadAsStringAsync());
             Assert.Equal(1, site.Db(db => db.Users.Count(u => u.Email == "keeper@example.com")));
 
             var wrong = await client.PostFormAsync("/Account/EditPassword", "/Account/EditPassword", new Dictionary<string, string>
@@ -158,6 +168,11 @@ namespace JalsaVel.Tests
                 ["oldpassword"] = "NotMyPassword", ["newpassword"] = "NewPassw0rd", ["confirmpassword"] = "NewPassw0rd"
             });
             Assert.Contains("The password was not changed", await wrong.Content.ReadAsStringAsync());
+            var weak = await client.PostFormAsync("/Account/EditPassword", "/Account/EditPassword", new Dictionary<string, string>
+            {
+                ["oldpassword"] = "Passw0rd", ["newpassword"] = "abc", ["confirmpassword"] = "abc"
+            });
+            Assert.Contains("The password was not changed", await weak.Content.ReadAsStringAsync());
             Assert.Equal(HttpStatusCode.Redirect, (await site.Client().LoginAsync("keeper@example.com")).StatusCode);
         }
 
@@ -208,13 +223,26 @@ namespace JalsaVel.Tests
         }
 
         [Fact]
-        public async Task AnotherUserMayNotViewABooking()
+        public async Task AnotherUserMayNotViewOrChangeABooking()
         {
             var service = site.AddBusiness("Private Hall");
             await BookAsync(await site.RegisteredClientAsync("private@example.com"), service, "private@example.com");
             var other = await site.RegisteredClientAsync("snoop@example.com");
-            var response = await other.GetAsync($"/Account/UserBookingDetail/{BookingId("private@example.com", service)}");
+            var id = BookingId("private@example.com", service);
+            var response = await other.GetAsync($"/Account/UserBookingDetail/{id}");
             Assert.Equal((HttpStatusCode)502, response.StatusCode);
+
+            var edit = await other.PostFormAsync("/Account/ListUserBooking", "/Account/EditBooking",
+                new Dictionary<string, string> { ["id"] = id.ToString(), ["name"] = "Snoop" });
+            Assert.Equal(HttpStatusCode.Forbidden, edit.StatusCode);
+            var accept = await other.PostFormAsync("/Account/ListUserBooking", "/Account/CustomerAcceptReservation",
+                new Dictionary<string, string> { ["id"] = id.ToString() });
+            Assert.Contains("/Auth/AccessDenied", accept.Headers.Location.OriginalString);
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await other.GetAsync($"/Account/CustomerAcceptReservation/{id}")).StatusCode);
+            var delete = await other.PostFormAsync("/Account/ListUserBooking", $"/Account/DeleteBooking/{id}", new Dictionary<string, string>());
+            Assert.Equal(HttpStatusCode.Forbidden, delete.StatusCode);
+            var booking = site.Db(db => db.booking.Find(id));
+            Assert.Equal(("Guest", ReservationStatus.Not_Started), (booking.name, booking.status));
         }
 
         [Fact]

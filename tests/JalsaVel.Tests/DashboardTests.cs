@@ -50,7 +50,7 @@ namespace JalsaVel.Tests
         {
             return new Dictionary<string, string>
             {
-                ["name"] = name, ["email"] = "x@example.com", ["address"] = "1 Road", ["category"] = "0", ["state"] = "14",
+                ["name"] = name, ["email"] = "x@example.com", ["phone"] = "08031234567", ["address"] = "1 Road", ["category"] = "0", ["state"] = "14",
                 ["price"] = price.ToString(), ["capacity"] = "100", ["amenities"] = amenities, ["cancel"] = "true",
                 ["refund"] = "true", ["daysToCancel"] = "7", ["refundAmount"] = "100", ["extraDetails"] = "No pets"
             };
@@ -73,13 +73,18 @@ namespace JalsaVel.Tests
         [Fact]
         public async Task CreateStoresListingPolicyAmenitiesVentureAndRole()
         {
-            var (_, id) = await OwnerAsync("create@example.com", "Create Hall", "cr");
+            var (client, id) = await OwnerAsync("create@example.com", "Create Hall", "cr");
+            var invalid = Listing("Invalid Hall");
+            invalid["capacity"] = "many";
+            Assert.Contains("Invalid", await PostMultipartAsync(client, "/Dashboard/Create", "/Dashboard/Create", invalid, null));
+            Assert.False(site.Db(db => db.business.Any(b => b.name == "Invalid Hall")));
             var userId = site.UserId("create@example.com");
             site.Db(db =>
             {
                 var business = db.business.Find(id);
                 Assert.False(business.approved);
                 Assert.Equal("crlogo.gif", business.logo);
+                Assert.Equal("08031234567", business.phone.ToString());
                 Assert.Equal("cr1.gif|cr2.gif|", business.images);
                 Assert.Equal("No pets", db.policy.Single(p => p.businessId == id).extraDetails);
                 var amenity = db.amenities.Single(a => a.businessId == id);
@@ -104,6 +109,7 @@ namespace JalsaVel.Tests
             var (one, two) = site.Db(db => (db.businessDraft.Single(d => d.name == "Draft One"), db.businessDraft.Single(d => d.name == "Draft Two")));
             Assert.Equal(site.UserId("draft@example.com"), one.userId);
             Assert.Equal(("1 Road", (CityState)14, 100, 500, true, "No pets"), (one.address, one.state, one.capacity, one.price, one.flexLocation, one.extraDetails));
+            Assert.Equal("08031234567", one.phone.ToString());
             var editDraft = await client.GetStringAsync("/Dashboard/EditDraft/" + one.ID);
             Assert.Matches("selected=\"selected\" value=\"14\"", editDraft);
             Assert.Matches("name=\"price\"[^>]*value=\"500\"", editDraft);
@@ -132,6 +138,11 @@ namespace JalsaVel.Tests
                 return 0;
             });
 
+            var stranger = await site.RegisteredClientAsync("draft-stranger@example.com");
+            Assert.Equal(HttpStatusCode.NotFound, (await stranger.GetAsync("/Dashboard/EditDraft/" + two.ID)).StatusCode);
+            var strangerDiscard = await stranger.PostFormAsync("/Dashboard/Create", "/Dashboard/Discard",
+                new Dictionary<string, string> { ["id"] = two.ID.ToString() });
+            Assert.Equal(HttpStatusCode.NotFound, strangerDiscard.StatusCode);
             Assert.Contains("Discard the draft Draft Two", await client.GetStringAsync("/Dashboard/Discard/" + two.ID));
             var discarded = await client.PostFormAsync("/Dashboard/Discard/" + two.ID, "/Dashboard/Discard",
                 new Dictionary<string, string> { ["id"] = two.ID.ToString() });
@@ -171,6 +182,9 @@ namespace JalsaVel.Tests
             var entertainment = await client.GetStringAsync("/Dashboard/FilterUserService?keyword=Road&category=2");
             Assert.Contains("Beta Band", entertainment);
             Assert.DoesNotContain("Alpha Hall", entertainment);
+
+            for (var i = 0; i < 11; i++) site.AddBusiness("Gamma " + i, ownerId: site.UserId("list@example.com"));
+            Assert.Contains("Page 2 of 2", await client.GetStringAsync("/Dashboard/SearchBusiness?keyword=gamma&page=2"));
         }
 
         [Fact]
@@ -202,13 +216,13 @@ namespace JalsaVel.Tests
             var form = Listing("Edit Hall", 650, "parking|stage|");
             form["id"] = id.ToString();
             form["daysToCancel"] = "14";
-            Assert.Equal("\"Success\"", await PostMultipartAsync(client, "/Dashboard/Edit/" + id, "/Dashboard/Edit", form, "ednew.gif", "ed3.gif"));
+            Assert.Equal("\"Success\"", await PostMultipartAsync(client, "/Dashboard/Edit/" + id, "/Dashboard/Edit", form, "ednew.gif", "ed 3.gif"));
             site.Db(db =>
             {
                 var business = db.business.Find(id);
                 Assert.Equal(650, business.price);
                 Assert.Equal("ednew.gif", business.logo);
-                Assert.Equal("ed1.gif|ed2.gif|ed3.gif|", business.images);
+                Assert.Equal("ed1.gif|ed2.gif|ed_3.gif|", business.images);
                 Assert.Equal(14, db.policy.Single(p => p.businessId == id).daysToCancel);
                 var amenity = db.amenities.Single(a => a.businessId == id);
                 Assert.True(amenity.parking && amenity.stage && !amenity.security);
@@ -229,6 +243,14 @@ namespace JalsaVel.Tests
             Assert.Equal("\"success\"", await deletedImage.Content.ReadAsStringAsync());
             Assert.Equal("dl2.gif|", site.Db(db => db.business.Find(id).images));
             Assert.False(ImageExists("dl1.gif"));
+            site.AddBusiness("Neighbour Hall", images: "dlneighbour.gif");
+            var neighbours = await client.PostFormAsync("/Dashboard/Edit/" + id, "/Dashboard/DeleteImage",
+                new Dictionary<string, string> { ["id"] = id.ToString(), ["name"] = "dlneighbour.gif" });
+            Assert.Equal("\"error\"", await neighbours.Content.ReadAsStringAsync());
+            Assert.True(ImageExists("dlneighbour.gif"));
+            var tokenless = await client.PostAsync("/Dashboard/DeleteImage",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = id.ToString(), ["name"] = "dl2.gif" }));
+            Assert.Equal(HttpStatusCode.BadRequest, tokenless.StatusCode);
 
             Assert.Contains("Delete Delete Hall?", await client.GetStringAsync("/Dashboard/Delete/" + id));
             var deleted = await client.PostFormAsync("/Dashboard/Delete/" + id, "/Dashboard/Delete",
@@ -287,6 +309,7 @@ namespace JalsaVel.Tests
             Assert.Contains("Booking of Ada Wedding for Books Hall", detail);
             Assert.Contains("/Dashboard/ConfirmReservationResponse/" + first + "?type=1", detail);
             Assert.Equal((HttpStatusCode)502, (await client.GetAsync("/Dashboard/Booking/" + elsewhere)).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/Dashboard/Booking/9999")).StatusCode);
 
             Assert.Equal("[{\"id\":" + id + ",\"label\":\"Books Hall\"}]", await client.GetStringAsync("/Dashboard/BookingSearch?term=books"));
             Assert.Equal("[{\"label\":\"Bola Party\"}]", await client.GetStringAsync("/Dashboard/GetNotification?term=Bola&reqType=1"));
@@ -391,6 +414,9 @@ namespace JalsaVel.Tests
 
             var confirm = "/Dashboard/ConfirmUserAction?serviceId=" + id + "&actionType=addServiceAdmin&email=helper%40example.com";
             Assert.Contains("Add helper@example.com as an admin of Admins Hall?", await client.GetStringAsync(confirm));
+            var linked = await client.GetAsync("/Dashboard/AddServiceAdmin?adminId=" + helperId + "&serviceId=" + id);
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, linked.StatusCode);
+            Assert.False(site.Db(db => db.ventures.Any(v => v.businessId == id && v.userId == helperId)));
             var added = await client.PostFormAsync(confirm, "/Dashboard/AddServiceAdmin",
                 new Dictionary<string, string> { ["adminId"] = helperId, ["serviceId"] = id.ToString() });
             Assert.Equal(HttpStatusCode.OK, added.StatusCode);

@@ -23,8 +23,8 @@ namespace JalsaVel.Models.ViewModels
         public AdminListBusiness(Business bus){
             this.id = bus.ID;
             this.name = bus.name;
-            // phone is an int, so its string is never empty; zero shows as "0", not "N/A".
-            this.phone = String.IsNullOrEmpty(bus.phone.ToString()) ? "N/A" : bus.phone.ToString();
+            // An empty phone shows "N/A".
+            this.phone = String.IsNullOrEmpty(bus.phone) ? "N/A" : bus.phone;
             this.email = String.IsNullOrEmpty(bus.email) ? "N/A" : bus.email;
             // address is never filled here, so it stays null.
             this.category = bus.category.ToString();

@@ -70,8 +70,8 @@ namespace JalsaVel.Models.ViewModels
             address = business.address + ", " + business.state.ToString();
             category = business.category.ToString();
             email = business.email;
-            // A phone of 0 or less shows as an empty string instead of "N/A".
-            phone = business.phone > 0 ? business.phone.ToString() : "";
+            // A missing phone shows as an empty string instead of "N/A".
+            phone = business.phone ?? "";
             string[] pictures = JalsaVel.UtilityScripts.ControllerUtility.FilterString(business.images);
             for (int i = 0; i < pictures.Length; i++)
             {

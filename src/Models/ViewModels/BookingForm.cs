@@ -26,7 +26,7 @@ namespace JalsaVel.Models.ViewModels
         [Display(Name = "Type of Event")]
         public EventType eventType { get; set; }
         [Display(Name = "Phone")]
-        public int phone { get; set; }
+        public string phone { get; set; }
         [Display(Name = "Email")]
         public string email { get; set; }
         [Display(Name = "Number of Guests")]
@@ -163,11 +163,11 @@ namespace JalsaVel.Models.ViewModels
             this.id = booking.ID;
             this.customerName = booking.name;
             this.customerEmail = String.IsNullOrEmpty(booking.email) ? "N/A": booking.email;
-            // Phone numbers are ints, so "N/A" never appears; zero shows as "0".
-            this.customerPhone = String.IsNullOrEmpty(booking.phone.ToString()) ? "N/A" : booking.phone.ToString();
+            // An empty phone shows "N/A".
+            this.customerPhone = String.IsNullOrEmpty(booking.phone) ? "N/A" : booking.phone;
             this.businessName = String.IsNullOrEmpty(business.name) ? "N/A" : business.name;
             this.businessEmail = String.IsNullOrEmpty(business.email) ? "N/A" : business.email;
-            this.businessPhone = String.IsNullOrEmpty(business.phone.ToString()) ? "N/A" : business.phone.ToString();
+            this.businessPhone = String.IsNullOrEmpty(business.phone) ? "N/A" : business.phone;
             // The business's stored address and state, as BusinessDetail shows them.
             this.businessAddress = business.address + ", " + business.state.ToString();
             this.eventType = (int) booking.eventType;
@@ -204,7 +204,7 @@ namespace JalsaVel.Models.ViewModels
             // Uses the current culture's default date and time format, not GetDateString.
             this.start = booking.eventStart.ToString();
             this.end = booking.eventEnd.ToString();
-            this.phone = booking.phone.ToString();
+            this.phone = booking.phone;
             this.email = booking.email;
             this.status = booking.status;
         }

@@ -13,7 +13,7 @@ namespace JalsaVel.Models.ViewModels
     {
         public string name { get; set; }
         public string email { get; set; }
-        public int phone { get; set; }
+        public string phone { get; set; }
         public string website { get; set; }
         public Category category { get; set; }
         public string address { get; set; }
@@ -139,7 +139,7 @@ namespace JalsaVel.Models.ViewModels
             // the state.
             address = bus.address + ", " + bus.state.ToString();
             email = string.IsNullOrEmpty(bus.email) ? "N/A" : bus.email;
-            phone = bus.phone == 0 ? "N/A" : bus.phone.ToString();
+            phone = string.IsNullOrEmpty(bus.phone) ? "N/A" : bus.phone;
             website = string.IsNullOrEmpty(bus.website) ? "N/A" : bus.website;
 
             description = bus.description;
@@ -187,9 +187,9 @@ namespace JalsaVel.Models.ViewModels
             address = string.IsNullOrEmpty(bus.address) ? "N/A" : bus.address;
             address += ", " + bus.state.ToString();
             email = string.IsNullOrEmpty(bus.email) ? "N/A" : bus.email;
-            // int.ToString never returns an empty string, so the phone and price always show as
-            // numbers here. A phone of 0 shows "0", not "N/A" as it does in BusinessDetail.
-            phone = string.IsNullOrEmpty(bus.phone.ToString()) ? "N/A" : bus.phone.ToString();
+            // int.ToString never returns an empty string, so the price always shows as a number
+            // here. An empty phone shows "N/A", as it does in BusinessDetail.
+            phone = string.IsNullOrEmpty(bus.phone) ? "N/A" : bus.phone;
             website = string.IsNullOrEmpty(bus.website) ? "N/A" : bus.website;
             price = string.IsNullOrEmpty(bus.price.ToString()) ? "N/A" : bus.price.ToString();
 
