@@ -119,7 +119,6 @@ namespace JalsaVel.Controllers
         public async Task<IActionResult> EditPassword(EditPassword edit)
         {
             var user = await _userManager.GetUserAsync(User);
-            var userId = await _userManager.GetUserIdAsync(user);
             if (await _userManager.CheckPasswordAsync(user, edit.oldpassword))
             {
                 var result = await _userManager.ChangePasswordAsync(user, edit.oldpassword, edit.newpassword);
