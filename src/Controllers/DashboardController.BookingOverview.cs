@@ -65,8 +65,7 @@ namespace JalsaVel.Controllers
             // are returned.
             result = result.Where(s => s.name.ToLower().Contains(term.ToLower())).OrderBy(s => s.name.ToLower().IndexOf(term.ToLower())).Take(10);
             // Each suggestion carries only the business ID and name.
-            Expression<Func<Business, f<string>>> selectExp = s => new f<string>(s.ID, s.name);
-            var process = result.AsNoTracking().Select(selectExp);
+            var process = result.AsNoTracking().Select(s => new Suggestion<string>(s.ID, s.name));
             return Json(process);
         }
     }

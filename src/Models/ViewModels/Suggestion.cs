@@ -3,12 +3,12 @@ namespace JalsaVel.Models.ViewModels
     /// <summary>
     /// An autocomplete suggestion: the item's id and its label.
     /// </summary>
-    public class f<T>
+    public class Suggestion<T>
     {
         public int id { get; set; }
         public T label { get; set; }
 
-        public f(int id, T label)
+        public Suggestion(int id, T label)
         {
             this.id = id;
             this.label = label;
