@@ -201,27 +201,27 @@ namespace JalsaVel.Controllers
             string msg = "Unable to Save Review Try Again";
 
             //instantiate ne review object
-            Review bns = new Review();
+            Review review = new Review();
 
-            if (!bns.BindCreate(reviewModel))
+            if (!review.BindCreate(reviewModel))
                 return Json("Invalid Comment");
 
-            //bind to bs model
-            bns.business = await db.business.FindAsync(reviewModel.id); //Find and add the business to the review;
+            //bind to the review
+            review.business = await db.business.FindAsync(reviewModel.id); //Find and add the business to the review;
 
             try
             {
                 //update business rating
                 //if rating is 1 increment goodRating else increment badRating
                 //check rating
-                if (bns.rating == 1)
-                    bns.business.goodRating += 1;
+                if (review.rating == 1)
+                    review.business.goodRating += 1;
                 else
-                    bns.business.badRating += 1;
+                    review.business.badRating += 1;
 
                 //set state for business
-                db.Entry(bns.business).State = EntityState.Modified;
-                db.reviews.Add(bns); //add review model
+                db.Entry(review.business).State = EntityState.Modified;
+                db.reviews.Add(review); //add review model
                 await db.SaveChangesAsync();
                 msg = "Your Review Will Be Visible After Approval By An Admin";
 

@@ -40,8 +40,8 @@ namespace JalsaVel.Controllers
             var model = await db.booking.FindAsync(id);
             if (model == null)
                 return StatusCode(404);
-            var _b = await db.business.FindAsync(model.businessId);
-            var venture = db.ventures.Where(v => v.businessId == _b.ID);
+            var business = await db.business.FindAsync(model.businessId);
+            var venture = db.ventures.Where(v => v.businessId == business.ID);
             var user = await _userManager.GetUserAsync(User);
             var curUserId = await _userManager.GetUserIdAsync(user);
             // Details are shown only when the current user holds a venture for the booking's
@@ -49,7 +49,7 @@ namespace JalsaVel.Controllers
             bool check = ControllerUtility.IsOwner(venture, curUserId);
             if (!check)
                 return StatusCode(502);
-            var details = new BookingDetails(model, _b);
+            var details = new BookingDetails(model, business);
             var resp = await db.bookingResponse.Where(r => r.bookingId == model.ID).OrderByDescending(r => r.created).FirstOrDefaultAsync();
             if (resp != null) details.response = new ManageReservationResponse(resp);
             return View(details);
