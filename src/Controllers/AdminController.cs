@@ -251,7 +251,7 @@ namespace JalsaVel.Controllers
                 venture.userId = user.Id;
                 venture.approvedByAdmin = true;
                 db.ventures.Add(venture);
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
                 return RedirectToAction("ListBusiness");
             }
             catch (Exception)
@@ -572,7 +572,7 @@ namespace JalsaVel.Controllers
                 review.approved = true;
                 db.Entry(review).State = EntityState.Modified;
 
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
             }
             catch (Exception)
             {
@@ -600,7 +600,7 @@ namespace JalsaVel.Controllers
             {
                 db.reviews.Remove(review);
 
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
             }
             catch (Exception)
             {
@@ -660,7 +660,7 @@ namespace JalsaVel.Controllers
                 var list = new ItemList(listModel);
 
                 db.itemlist.Add(list);
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
                 return RedirectToAction("ManageSiteList");
             }
             catch (Exception)
@@ -778,7 +778,7 @@ namespace JalsaVel.Controllers
                     ControllerUtility.FilterString(business.images)[business.featuredIndex] + "," + DateTime.Today.ToString()
                     + "|";
                 db.Entry(itemList).State = EntityState.Modified;
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
             }
             catch (Exception)
             {
@@ -826,7 +826,6 @@ namespace JalsaVel.Controllers
             }
 
             string[] images = ControllerUtility.FilterString(model.image);
-            string[] temp = new string[images.Length];
             for (int i=0; i < images.Length; ++i)
             {
                 if(!itemList.items.Contains("," + images[i] + ","))
@@ -839,7 +838,7 @@ namespace JalsaVel.Controllers
             try
             {
                 db.Entry(itemList).State = EntityState.Modified;
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
             }
             catch (Exception)
             {
@@ -1028,7 +1027,7 @@ namespace JalsaVel.Controllers
                 foreach (var v in db.ventures.Where(x => x.businessId == business.ID)) v.approvedByAdmin = true;
                 db.Entry(business).State = EntityState.Modified;
 
-                int res = await db.SaveChangesAsync();
+                await db.SaveChangesAsync();
                 msg = "success";
             }
             catch (Exception)

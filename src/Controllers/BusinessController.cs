@@ -135,7 +135,6 @@ namespace JalsaVel.Controllers
             }
             catch (Exception ex)
             {
-                string log = ex.ToString();
                 //Set the message to fail
                 msg = "fail";
             }
@@ -316,9 +315,7 @@ namespace JalsaVel.Controllers
             //return the partial view with the list
             var gal = await PaginatedList<GalleryItem>.CreateListAsync(list.AsQueryable(), filter.page, 20);
 
-            var model = (object)gal;
-
-            return PartialView("_DisplayGallery", model);
+            return PartialView("_DisplayGallery", gal);
         }
 
         public IActionResult Autocomplete(string term, string state, string category)

@@ -74,9 +74,7 @@ namespace JalsaVel.Controllers
                             businessupdate.logo = file_path;
                         }
 
-                        Business business = businessupdate;
-                        var images = business.images;
-                        business.images = images + await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
+                        businessupdate.images += await utility.HandleSaveImageAsync(Request.Form.Files.ToList());
 
                         db.Entry(businessupdate).State = EntityState.Modified;
                         db.Entry(amenities).State = EntityState.Modified;

@@ -47,10 +47,9 @@ namespace JalsaVel.Models
         /// </summary>
         public async Task<string[]> GetItemIdAsync()
         {
-            var temp = Task.Run(() => {
+            var result = await Task.Run(() => {
                 return ControllerUtility.FilterString(this.items);
             });
-            var result =  await temp;
             for(int i = 0; i < result.Length; i++)
             {
                 result[i] = result[i].Split(',')[0];

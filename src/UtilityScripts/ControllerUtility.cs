@@ -199,7 +199,7 @@ namespace JalsaVel.UtilityScripts
             edit.refundAmount = policy.standardRefund;
             edit.daysToCancel = policy.daysToCancel;
             edit.extraDetails = policy.extraDetails;
-            return (EditBusiness)edit;
+            return edit;
         }
         /// <summary>
         /// Converts the given business view model to the corresponding business draft model.
@@ -688,7 +688,7 @@ namespace JalsaVel.UtilityScripts
             var from = new EmailAddress(fromEmail, fromName);
             var to = new EmailAddress(toEmail, toName);
             var msg = MailHelper.CreateSingleEmail(from, to, subject, textContent, htmlContent);
-            var response = await client.SendEmailAsync(msg);
+            await client.SendEmailAsync(msg);
         }
         /// <summary>
         /// Sends an email based on the given message content.
@@ -702,7 +702,7 @@ namespace JalsaVel.UtilityScripts
             var from = new EmailAddress("noreply@mailer.example");
             var to = new EmailAddress(message.Destination);
             var msg = MailHelper.CreateSingleEmail(from, to, message.Subject, "", message.Body);
-            var response = await client.SendEmailAsync(msg);
+            await client.SendEmailAsync(msg);
         }
         /// <summary>
         /// Parses or converts a specified string into a list.

@@ -28,11 +28,10 @@ namespace JalsaVel.ViewComponents{
             var venture = await Task.Run(()=>db.ventures.Where(v=>v.businessId==action.serviceId));
             if(roles.Contains("serviceAdmin") && Utility.IsOwner(venture,user.Id)){
                 user = await _userManager.FindByEmailAsync(action.email);
-                var temp = user;
-                if(temp == null){
+                if(user == null){
                     return View();
                 }
-                var newAdmin = new ListServiceAdmin(temp,action.serviceId);
+                var newAdmin = new ListServiceAdmin(user,action.serviceId);
                 var business = await db.business.FindAsync(action.serviceId);
                 try{
                     newAdmin.serviceName = business.name;

@@ -27,22 +27,13 @@ namespace JalsaVel.ViewComponents
         {
             if (serviceId != null)
             {
-                Task<Business> comp;
-                Business business;
-
-                comp = Task.Run(() => db.business.FirstOrDefault(b => b.ID == serviceId));
-
-                business = await comp;
+                Business business = await Task.Run(() => db.business.FirstOrDefault(b => b.ID == serviceId));
 
                 try
                 {
-                    Task<IQueryable<Venture>> comp1;
-                    IQueryable<Venture> venture;
-
                     // Deferred query: nothing runs until admins is enumerated, so a null business
                     // throws inside the foreach and lands in the catch.
-                    comp1 = Task.Run(() => db.ventures.Where(v => v.businessId == business.ID));
-                    venture = await comp1;
+                    IQueryable<Venture> venture = await Task.Run(() => db.ventures.Where(v => v.businessId == business.ID));
 
                     // Users are matched by a subquery over the ventures of this business, so a
                     // user with several ventures appears once.

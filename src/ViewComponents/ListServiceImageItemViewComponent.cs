@@ -26,11 +26,9 @@ namespace JalsaVel.ViewComponents
                 return View(new System.Collections.Generic.List<AdminImageItem>());
             }
 
-            Task<ItemList> getList = Task.Run(() => db.itemlist.FirstOrDefault(il => il.ID == listId));
-            ItemList itemList = await getList;
+            ItemList itemList = await Task.Run(() => db.itemlist.FirstOrDefault(il => il.ID == listId));
 
-            Task<Business> getBusiness = Task.Run(() => db.business.FirstOrDefault(b => b.ID == serviceId));
-            Business business = await getBusiness;
+            Business business = await Task.Run(() => db.business.FirstOrDefault(b => b.ID == serviceId));
 
             if (itemList == null || business == null)
             {

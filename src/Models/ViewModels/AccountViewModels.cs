@@ -79,9 +79,9 @@ namespace JalsaVel.Models.ViewModels
             id = user.Id;
             email = user.Email;
             created = user.created.ToShortDateString();
-            isSiteAdmin = roles.Contains("admin") ? true : false;
-            isServiceAdmin = roles.Contains("serviceAdmin") ? true : false;
-            isSubServiceAdmin = roles.Contains("subserviceadmin") ? true : false;
+            isSiteAdmin = roles.Contains("admin");
+            isServiceAdmin = roles.Contains("serviceAdmin");
+            isSubServiceAdmin = roles.Contains("subserviceadmin");
 
             // All three roles must be present. For example, holding canmanage and canlistservices
             // without canlistbookings leaves canManageSite false.
