@@ -32,7 +32,6 @@ namespace JalsaVel.UtilityScripts
         }
         /// <summary>
         /// Retrieves the display categories of this application.
-        /// <para>This method does not have a specific use or rationale.</para>
         /// </summary>
         /// <returns>An array of category names.</returns>
         public static string[] GetDisplayCategory()
@@ -64,7 +63,7 @@ namespace JalsaVel.UtilityScripts
         /// </summary>
         /// <param name="owners">A list of owners of the business.</param>
         /// <param name="id">The ID of the user to be checked.</param>
-        /// <returns>True if the ded user ID represents an owner of the business, False otherwise.</returns>
+        /// <returns>True if the given user ID represents an owner of the business, False otherwise.</returns>
         public static bool IsOwner(IEnumerable<Venture> owners, string id)
         {
             bool res = false;
@@ -361,7 +360,7 @@ namespace JalsaVel.UtilityScripts
             if (image == null) return "";
             var path = Path.Combine(_environment.WebRootPath, "uploads/images");
             string uploadedName = Path.GetFileName(image.FileName);
-            string name = Path.GetFileNameWithoutExtension(uploadedName).Replace(" ", "_").Replace("|", "_"); ;
+            string name = Path.GetFileNameWithoutExtension(uploadedName).Replace(" ", "_").Replace("|", "_");
             var newFileName = Path.Combine(path, uploadedName.Replace(" ", "_").Replace("|", "_"));
             try
             {
@@ -400,7 +399,7 @@ namespace JalsaVel.UtilityScripts
         /// <param name="image"> The path to the image to be deleted.</param>
         public void DeleteImage(string image)
         {
-            if (!string.IsNullOrWhiteSpace(image) && !string.IsNullOrEmpty(image))
+            if (!string.IsNullOrWhiteSpace(image))
             {
                 string defaultImg = Path.Combine(_environment.WebRootPath, "uploads/images/default-item-media.jpg");
                 var path = Path.Combine(_environment.WebRootPath, "uploads/images");
@@ -427,8 +426,7 @@ namespace JalsaVel.UtilityScripts
             bus = bus.Where(b => list.Select(l=>l.businessId).Contains(b.ID));
             if (!string.IsNullOrEmpty(filter.category) && filter.category != "all")
             {
-                if (list == null) bus = bus.Where(b => b.category == cat);
-                else bus = bus.Where(b => b.category == cat);
+                bus = bus.Where(b => b.category == cat);
             }
             if (!string.IsNullOrEmpty(filter.state))
             {

@@ -9,6 +9,6 @@ namespace JalsaVel.Models.ViewModels
     public class AdminAddListItem
     {
         private int id  { get; set; }
-        private int itemiId { get; set; }
+        private int itemId { get; set; }
     }
 }

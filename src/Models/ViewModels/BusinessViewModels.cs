@@ -109,7 +109,7 @@ namespace JalsaVel.Models.ViewModels
         public string logo { get; set; }
         public string[] images { get; set; }
 
-        //B_Extra details
+        //Extra details
         public string price { get; set; }
         public string capacity { get; set; }
         public string refundAmount { get; set; }
