@@ -14,7 +14,7 @@ using Xunit;
 namespace JalsaVel.Tests
 {
     /// <summary>
-    /// The owner dashboard (issues 5 and 6). The serviceAdmin role that Create grants reaches the
+    /// The owner dashboard. The serviceAdmin role that Create grants reaches the
     /// sign-in cookie only at the next sign-in, so the helpers sign in again after creating.
     /// </summary>
     public class DashboardTests : IClassFixture<SiteFactory>
