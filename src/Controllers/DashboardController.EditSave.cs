@@ -37,10 +37,10 @@ namespace JalsaVel.Controllers
                     businessupdate = await db.business.FindAsync(busModel.id);
                     AppUser user = await _userManager.GetUserAsync(User);
                     string userId = await _userManager.GetUserIdAsync(user);
-                    var ventures = await (from v in db.ventures
+                    var venture = await (from v in db.ventures
                                           where v.businessId == busModel.id && v.userId == userId
                                           select v).FirstOrDefaultAsync();
-                    if (ventures == null)
+                    if (venture == null)
                     {
                         return Json("BadRequest");
                     }

@@ -108,14 +108,14 @@ namespace JalsaVel.Controllers
             AppUser user = await _userManager.GetUserAsync(User);
             String userId = await _userManager.GetUserIdAsync(user);
 
-            Business venture = await db.business.FirstOrDefaultAsync(v => v.ID == id);
+            Business business = await db.business.FirstOrDefaultAsync(b => b.ID == id);
             Policy policy = await db.policy.FirstOrDefaultAsync(p => p.business.ID == id);
             Amenities amenity = await db.amenities.FirstOrDefaultAsync(p => p.business.ID == id);
 
-            if (venture != null &&
+            if (business != null &&
                 policy != null &&
                 amenity != null &&
-                ControllerUtility.IsOwner(venture.venture, userId))
+                ControllerUtility.IsOwner(business.venture, userId))
             {
                 viewModel = new BusinessFilter()
                 {
