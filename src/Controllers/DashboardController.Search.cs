@@ -1,4 +1,3 @@
-//DashboardController
 using JalsaVel.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
